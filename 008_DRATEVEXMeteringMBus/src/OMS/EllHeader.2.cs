@@ -1,0 +1,369 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+#nullable enable
+namespace DRATEVEX.Metering.MBus.OMS
+{
+    public enum ExtendedLinkLayerEncryption
+    {
+        None = 0,
+        Aes128Ctr = 1
+    }
+
+    public enum ExtendedLinkLayerHeaderType : byte
+    {
+        Type1 = 0x8C,
+        Type2 = 0x8D,
+        Type3 = 0x8E,
+        Type4 = 0x8F
+    }
+
+    /// <summary>
+    /// Extended Link Layer (ELL)
+    /// <p></p>
+    /// The Extended Link Layer is used to transport addressing/identification information for
+    /// communication addressing and radio subnet identification, communication parameters like the
+    /// encryption key and the encryption type, and encryption synchronization information, which is
+    /// transferred between the Gateway (or an M-Bus unit converter connected to it) and M-Bus slaves
+    /// which are connected by the event of implementation to different media.
+    /// </summary>
+    public class EllHeader
+    {
+        /// <summary>
+        /// CMD 1 Byte long
+        /// </summary>
+        public byte      Cmd { get; set; }
+        /// <summary>
+        /// CC 1 Byte long
+        /// </summary>
+        public byte      Cc  { get; set; }
+        /// <summary>
+        /// ACC 1 Byte long
+        /// </summary>
+        public byte      Acc { get; set; }
+        /// <summary>
+        /// <see cref="Pri"/>
+        /// </summary>
+        public byte      Pr  { get; set; }
+        /// <summary>
+        /// <see cref="Enc"/>
+        /// </summary>
+        public byte      Kr  { get; set; }
+        
+        /// <summary>
+        /// ICH_K
+        /// </summary>
+        public byte[]?    Key { get; set; }
+        /// <summary>
+        /// if flag&0x20 &gt; 0
+        /// </summary>
+        public byte?     Rsp { get; set; }
+        
+        /// <summary>
+        /// Initialisation Vector. <p></p>
+        /// (Info code) OK  for no backward frame
+        /// </summary>
+        public byte[]?    Iv  { get; set; }
+        /// <summary>
+        /// if Type &lt; 3
+        /// </summary>
+        public EncryptedData?    EncryptedData;
+
+        /// <summary>
+        /// <para>
+        /// from 0 to 3
+        /// </para>
+        /// The control mask (Cmd) defines the specific control field of the extended link layer protocol.
+        /// 
+        /// <p></p>
+        /// 1Bytelong
+        /// </summary>
+        public ExtendedLinkLayerHeaderType Type => (ExtendedLinkLayerHeaderType) (Cmd & 0b00011);
+        /// <summary>
+        /// Because Cmd is the CI byte, these flags test bits of the CI itself. For example, CI 0x8E
+        /// has bit 0x02 set, so it takes the session-number path.
+        /// </summary>
+        public bool ContainsSessionNumber => (Cmd & 0x02) > 0;
+        public bool SyncronizationField => (Cmd & 0x04) > 0;
+        public bool ContainsResponseField => (Cmd & 0b000100000) > 0;
+        public bool IsMessageCounterPresent => (Cc & 0x10) > 0;
+        public bool      ContainsAccessibilityCounter => (Cc & 0x20) != 0;
+        /// <summary>
+        /// Only the low three bits of CC select encryption. Any nonzero value makes the ELL count
+        /// as encrypted in OmsTelegram, even values outside the enum.
+        /// </summary>
+        public ExtendedLinkLayerEncryption Enc => (ExtendedLinkLayerEncryption) (Cc & 0b0000111);
+        /// <summary>
+        /// Priority 0 (low), 1 (high)
+        /// </summary>
+        public byte Pri => (byte) ((Cc & 0x08) >> 3);
+
+        /// <summary>
+        /// Tests the same bit as ContainsAccessibilityCounter. When it is set, Read skips the
+        /// encrypted data entirely.
+        /// </summary>
+        public bool HasPayloadCrc => (Cc & 0x20) > 0;
+        
+        /// <summary>
+        /// IV + Data
+        /// </summary>
+        public byte[]? EncryptedPayload { get; set; }
+        
+        /// <summary>
+        /// Reads 4 bytes little-endian starting at index 5, so Key must hold at least 9 bytes. The
+        /// 4-byte keys read for the session number and message counter are too short for this and
+        /// throw.
+        /// </summary>
+        public int SessionNumber => (int)BitshiftConversion(5, Key);
+
+        private static long BitshiftConversion(int initialPosition, IReadOnlyList<byte>? frame)
+        {
+            if(frame == null)
+                throw new ArgumentNullException(nameof(frame));
+
+            return
+                frame[initialPosition + 0] |
+                frame[initialPosition + 1] << 8 |
+                frame[initialPosition + 2] << 16 |
+                frame[initialPosition + 3] << 24;
+        }
+
+        public static bool IsEllHeader(byte ci) =>
+            ci == (byte) ExtendedLinkLayerHeaderType.Type1 ||
+            ci == (byte) ExtendedLinkLayerHeaderType.Type2 ||
+            ci == (byte) ExtendedLinkLayerHeaderType.Type3 ||
+            ci == (byte) ExtendedLinkLayerHeaderType.Type4;
+
+        /// <summary>
+        /// The order matters because each branch consumes bytes: either 4 session bytes or 8
+        /// address bytes, then an optional 4-byte counter that overwrites Key, then an optional
+        /// response byte, then the payload.
+        /// </summary>
+        public void Read(byte ci, MemoryStream stream)
+        {
+            if(!IsEllHeader(ci))
+                throw new ArgumentException($"CI = {ci:X2} not supported for ELL", nameof(ci));
+
+            Cmd = ci;
+            Cc  = (byte)stream.ReadByte();
+            Acc = (byte)stream.ReadByte();
+
+            if(ContainsSessionNumber)
+                ReadSessionsNumber(stream);
+            else
+                ReadSourceAndDestinationWMbusLinkLayerAddresses(stream);
+
+            if(SyncronizationField) // address is top level
+                ReadMessageCounter(stream);
+
+            if(ContainsResponseField)
+                ReadResponseField(stream);
+
+            if (!HasPayloadCrc)
+                ReadEncryptedData(stream);
+        }
+
+        /// <summary>
+        /// With AES-CTR the whole remainder becomes EncryptedPayload. Otherwise only a single byte
+        /// is taken, as EncryptedData.
+        /// </summary>
+        private void ReadEncryptedData(MemoryStream stream)
+        {
+            // https://stackoverflow.com/questions/9052675/how-to-check-eof-in-stream
+            if (stream.Position == stream.Length)
+                return;
+
+            if(Enc == ExtendedLinkLayerEncryption.Aes128Ctr)
+            {
+                // Oms.4.0.2§B.2 Mode 3: MUC connected via central bus: The KEY of the communication module (KEY_B) is used.
+                var buffer = new byte[stream.Length - stream.Position];
+                // ReSharper disable once UnusedVariable
+                var red = stream.Read(buffer, 0, buffer.Length);
+                EncryptedPayload = buffer;
+                return;
+            }
+
+            EncryptedData = new EncryptedData((byte)stream.ReadByte());
+        }
+
+        private void ReadResponseField(MemoryStream stream)
+        {
+            Rsp = (byte) stream.ReadByte();
+        }
+
+        private void ReadMessageCounter(MemoryStream stream)
+        {
+            if(stream.Position == stream.Length)
+                return;
+
+            Key = new byte[4];
+            // ReSharper disable once UnusedVariable
+            var red = stream.Read(Key, 0, Key.Length);
+        }
+
+        private void ReadSessionsNumber(MemoryStream stream)
+        {
+            Key = new byte[4];
+            // ReSharper disable once UnusedVariable
+            var red = stream.Read(Key, 0, Key.Length);
+        }
+
+        private void ReadSourceAndDestinationWMbusLinkLayerAddresses(MemoryStream stream)
+        {
+            Key = new byte[8];
+            // ReSharper disable once UnusedVariable
+            var red = stream.Read(Key, 0, Key.Length);
+        }
+
+        /// <summary>
+        /// Mode 3 (secure data exchange between MUC and attached WM-Bus meters) is supported if the
+        /// optional extended link layer header is used with “Ext. Link Layer Cntrl + CC field” = 0x8D or
+        /// 0x8F and an additional CC field CC_EXT with the content 0x00.
+        ///
+        /// 6.5.3.1.34 ECCH_IV
+        /// This field is part of the extended link layer protocol.
+        /// Table 38 – Syntax of ECCH_IV
+        ///	Byte 0	Byte 1	Byte 2	Byte 3	Byte 4	Byte 5	Byte 6
+        ///
+        ///  D0...     D3   D4   D5   D6   D7 ...
+        ///	+--------+---+---+---+---+---+
+        ///	| Device ID mm   bbbb  tttt  V   |..................
+        ///	+--------------------+---+---+---+---+---+
+        ///	| .... | ICV                            ..............
+        ///	+-------------------------------------+---+---+---+
+        /// </summary>
+        public byte[]? Decrypt(byte[] key, byte[] manufacturerField, byte[] addressField)
+        {
+            // Only AES-128-CTR passes this check. Even after the Iv and payload checks pass, this
+            // method returns null, so DecryptExtendedLinkLayerFrame treats the frame as not
+            // decrypted.
+            if(Enc != ExtendedLinkLayerEncryption.Aes128Ctr)
+                throw new NotSupportedException("Only AES-Ctr-128 is supported.");
+            
+             var payload = EncryptedPayload != null ? EncryptedPayload : EncryptedData?.Data;
+            
+            if (Iv == null || payload == null)
+                throw new ArgumentNullException(nameof(Iv), $"Type = {EncryptedPayload}, HasEncryptedDataData = {EncryptedData != null}");
+
+            return null;
+        }
+
+        /// <summary>
+        /// A 16-byte buffer built from 12 IV bytes and 4 key bytes, to which a 6-byte server id is
+        /// appended to form a 22-byte result.
+        /// </summary>
+        public class SecureDataExchangeInitializationVector
+        {
+            public SecureDataExchangeInitializationVector(byte accessibilityCounter, byte[] key, byte[] iv)
+            {
+                // The accessibility counter is written into bytes 12 to 15 first. The key loop
+                // that follows overwrites those same bytes, so the key bytes win.
+                AccessibilityCounter = accessibilityCounter;
+                
+                for (int i = 0; i < 12; i++)
+                    this[i] = iv[i];
+
+                for (int i = 0; i < 4; i++)
+                    this[i + 12] = key[i];
+            }
+
+            public byte this[int index]
+            {
+                get => Payload[index];
+                set => Payload[index] = value;
+            }
+
+            /// <param name="serverId">Device ID - 6 bytes</param>
+            public byte[] BuildInitialisVector(byte[] serverId)
+            {
+                if (serverId.Length != 6)
+                    throw new InvalidDataException($"{nameof(serverId)}: length has to be 6");
+
+                // Copies the 16-byte payload and appends the 6-byte id, giving 22 bytes. The
+                // stored payload is left untouched.
+                var payload = new List<byte>(Payload);
+                payload.AddRange(serverId);
+                
+                return payload.ToArray();
+            }
+
+            private byte[] Payload { get; } = new byte[16];
+            private byte accessibilityCounter;
+
+            public byte AccessibilityCounter
+            {
+                get
+                {
+                    return accessibilityCounter;
+                }
+                set
+                {
+                    accessibilityCounter = value;
+
+                    this[12] = this.accessibilityCounter;
+                    this[13] = this.accessibilityCounter;
+                    this[14] = this.accessibilityCounter;
+                    this[15] = this.accessibilityCounter;
+                }
+            }
+
+            public ushort Crc
+            {
+                get
+                {
+                    return (ushort) (
+                        this[0] |
+                        this[1] << 8);
+                }
+            }
+
+            public byte ApplicationErrorCode
+            {
+                get
+                {
+                    return this[2];
+                }
+                // ReSharper disable once UnusedMember.Local
+                set
+                {
+                    this[2] = value;
+                }
+            }
+
+            public bool PowerLow
+            {
+                get
+                {
+                    return (this[3] & 0x80) != 0;
+                }
+            }
+
+            /// <summary>
+            /// identify situationswhere data was accessed on the wireless link (a link alert, not an alarm state necessarily)
+            /// </summary>
+            public bool PermanentError
+            {
+                get { return (this[3] & 0x40) != 0; }
+            }
+
+            public bool TemporaryError
+            {
+                get { return (this[3] & 0x20) != 0; }
+            }
+
+            public uint Reserved
+            {
+                get
+                {
+                    // Combines bytes 3 to 5 as a big-endian 24-bit value. Byte 3 here also carries
+                    // the PowerLow and error flag bits.
+                    return (uint) (
+                        this[3] << 16 |
+                        this[4] << 8 |
+                        this[5] << 0);
+                }
+            }
+        }
+    }
+}
