@@ -120,6 +120,21 @@ namespace DRATEVEX.Metering.Obis
         PreValue = PreValueGroup,
 
         /// <summary>
+        /// see <see cref="MeasurandGroup"/>
+        /// </summary>
+        C = MeasurandGroup,
+
+        /// <summary>
+        /// see <see cref="MeasurementModeGroup"/>
+        /// </summary>
+        D = MeasurementModeGroup,
+
+        /// <summary>
+        /// see <see cref="TariffGroup"/>
+        /// </summary>
+        E = TariffGroup,
+
+        /// <summary>
         /// Measurand, measurement mode and tariff
         /// </summary>
         MeasurandModeTariff = MeasurandGroup | MeasurementModeGroup | TariffGroup,

@@ -295,6 +295,60 @@ namespace DRATEVEX.Metering.Obis
         }
 
         /// <summary>
+        /// OBIS value A, see <see cref="MediumCode"/>
+        /// </summary>
+        public byte A
+        {
+            get { return this.MediumCode; }
+            set { this.MediumCode = value; }
+        }
+
+        /// <summary>
+        /// OBIS value B, see <see cref="ChannelCode"/>
+        /// </summary>
+        public byte B
+        {
+            get { return this.ChannelCode; }
+            set { this.ChannelCode = value; }
+        }
+
+        /// <summary>
+        /// OBIS value C, see <see cref="MeasurandCode"/>
+        /// </summary>
+        public byte C
+        {
+            get { return this.MeasurandCode; }
+            set { this.MeasurandCode = value; }
+        }
+
+        /// <summary>
+        /// OBIS value D, see <see cref="MeasurementModeCode"/>
+        /// </summary>
+        public byte D
+        {
+            get { return this.MeasurementModeCode; }
+            set { this.MeasurementModeCode = value; }
+        }
+
+        /// <summary>
+        /// OBIS value E, see <see cref="TariffCode"/>
+        /// </summary>
+        public byte E
+        {
+            get { return this.TariffCode; }
+            set { this.TariffCode = value; }
+        }
+
+        /// <summary>
+        /// OBIS value F, see <see cref="PreValue"/>
+        /// </summary>
+        public byte F
+        {
+            get { return this.PreValue; }
+            set { this.PreValue = value; }
+        }
+
+        /// <summary>
         /// Marks the OBIS ID as invalid.
         /// </summary>
         public void Invalidate()
@@ -384,7 +438,14 @@ namespace DRATEVEX.Metering.Obis
             // whole string is one part and the empty separator string matches no layout.
             receivedMembers.Add(parsedMember);
 
-            return this.SetValues(receivedMembers, receivedSeparators);
+            // A part that fails after others were set must not leave a valid id behind.
+            if (!this.SetValues(receivedMembers, receivedSeparators))
+            {
+                this.Invalidate();
+                return false;
+            }
+
+            return true;
         }
 
         public bool SetMedium(string medium)

@@ -1,0 +1,9 @@
+namespace DRATEVEX.Common.Utils.Log
+{
+    /// <summary>
+    /// A logger that the driver host hands to a driver.
+    /// </summary>
+    public interface ILogger
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Linq;
+
+namespace DRATEVEX.Examples
+{
+    /// <summary>
+    /// Starts the example named by the first argument with the remaining arguments.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var rest = args.Skip(1).ToArray();
+            switch (args.FirstOrDefault())
+            {
+                case "obis": return ObisExample.Run(rest);
+                default:
+                    Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
+                    return 1;
+            }
+        }
+    }
+}
