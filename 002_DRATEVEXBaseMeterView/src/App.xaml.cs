@@ -20,8 +20,10 @@ namespace DRATEVEX.BaseMeter.View
       // then it is saved as false. Any failure is ignored so that startup continues.
       UpgradeSettings();
 
-      if (!Parser.Default.ParseArguments(e.Args, Arguments))
+      var result = new Parser().ParseArguments(() => Arguments, e.Args);
+      if (result.Tag == ParserResultType.NotParsed)
       {
+        Console.Error.WriteLine(Arguments.GetUsage(result));
         ShutdownMode = ShutdownMode.OnExplicitShutdown;
         // Invalid arguments end the process with exit code -1, and base.OnStartup is never called.
         Shutdown(-1);

@@ -9,21 +9,17 @@ namespace DRATEVEX.BaseMeter.View
         [Option('p', "production", HelpText = "Special production mode for DRATEVEX base meters.")]
         public bool ProductionMode { get; set; }
 
-        [Option('b', "baudrate", DefaultValue = 921600, HelpText = "Baudrate to use on LMN bus.")]
+        [Option('b', "baudrate", Default = 921600, HelpText = "Baudrate to use on LMN bus.")]
         public int Baudrate { get; set; }
 
-        [ParserState]
-        public IParserState LastParserState { get; set; }
-
-        [HelpOption]
-        public string GetUsage()
+        public string GetUsage(ParserResult<CommandLineArguments> result)
         {
-            var help = new HelpText {Heading = new HeadingInfo("DRATEVEX BaseMeter View", Assembly.GetExecutingAssembly().GetName().Version.ToString())};
-            help.AddOptions(this);
-            if (LastParserState != null && LastParserState.Errors.Count > 0)
+            var help = new HelpText {Heading = new HeadingInfo("DRATEVEX BaseMeter View", Assembly.GetExecutingAssembly().GetName().Version.ToString()), AddDashesToOption = true};
+            help.AddOptions(result);
+            if (result.Tag == ParserResultType.NotParsed)
             {
                 // add errors manually
-                var errs = help.RenderParsingErrorsText(this, 2);
+                var errs = HelpText.RenderParsingErrorsText(result, help.SentenceBuilder.FormatError, help.SentenceBuilder.FormatMutuallyExclusiveSetErrors, 2);
                 if (!string.IsNullOrEmpty(errs))
                 {
                     help.AddPreOptionsLine(System.Environment.NewLine + "ERROR(S):");

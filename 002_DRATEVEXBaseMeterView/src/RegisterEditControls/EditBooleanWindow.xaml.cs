@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
+using DRATEVEX.Metering.LMN.BaseMeter;
 using DRATEVEX.Metering.Obis;
 using MahApps.Metro.Controls;
 

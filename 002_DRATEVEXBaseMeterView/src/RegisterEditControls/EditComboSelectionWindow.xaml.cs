@@ -1,0 +1,43 @@
+using System.Windows;
+using DRATEVEX.Metering.LMN.BaseMeter;
+using DRATEVEX.Metering.Obis;
+using MahApps.Metro.Controls;
+
+namespace DRATEVEX.BaseMeter.View.RegisterEditControls
+{
+    /// <summary>
+    /// Picks one of the given items for a register; the caller reads SelectedItem after ShowDialog
+    /// returns true. SelectedItem is null when current is none of the items and nothing was picked.
+    /// </summary>
+    public partial class EditComboSelectionWindow : MetroWindow
+    {
+        private readonly RegisterValue register;
+
+        public EditComboSelectionWindow(RegisterValue register, object[] items, object current)
+        {
+            this.register = register;
+            Items = items;
+            SelectedItem = current;
+            DataContext = this;
+            InitializeComponent();
+        }
+
+        public ObisId Id => register.Id;
+
+        public object[] Items { get; }
+
+        public object SelectedItem { get; set; }
+
+        private void OnCancel(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+            Close();
+        }
+
+        private void OnApply(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+            Close();
+        }
+    }
+}

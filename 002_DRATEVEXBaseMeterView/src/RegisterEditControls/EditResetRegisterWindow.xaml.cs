@@ -1,0 +1,33 @@
+using System.Windows;
+using MahApps.Metro.Controls;
+using WPFLocalizeExtension.Engine;
+
+namespace DRATEVEX.BaseMeter.View.RegisterEditControls
+{
+    /// <summary>
+    /// Asks to confirm the action the message names; ShowDialog returns true on OK.
+    /// </summary>
+    public partial class EditResetRegisterWindow : MetroWindow
+    {
+        public EditResetRegisterWindow(string messageKey)
+        {
+            Message = (string)LocalizeDictionary.Instance.GetLocalizedObject(messageKey, null, LocalizeDictionary.Instance.Culture);
+            DataContext = this;
+            InitializeComponent();
+        }
+
+        public string Message { get; }
+
+        private void OnCancel(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+            Close();
+        }
+
+        private void OnApply(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+            Close();
+        }
+    }
+}
