@@ -22,6 +22,8 @@ namespace DRATEVEX.BaseMeter.View
             this.bmi = bmi;
             DataContext = this.bmi;
             InitializeComponent();
+            StatusWordPanel.Value = bmi.StatusWord;
+            TariffStatusPanel.SetSourceRegisters(bmi.TariffSet, bmi.TariffConfiguration);
         }
 
         public void Dispose()
