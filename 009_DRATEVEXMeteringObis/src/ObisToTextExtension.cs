@@ -84,7 +84,7 @@ namespace DRATEVEX.Metering.Obis
             }
 
             var prevalue = GetPrevalue(obisId);
-            if (string.IsNullOrEmpty(prevalue))
+            if (string.IsNullOrEmpty(prevalue) || string.IsNullOrEmpty(firstPart))
                 return firstPart;
 
             return firstPart + ", " + prevalue;
@@ -105,7 +105,7 @@ namespace DRATEVEX.Metering.Obis
             }
 
             var prevalue = GetPrevalue(obisId);
-            if (string.IsNullOrEmpty(prevalue))
+            if (string.IsNullOrEmpty(prevalue) || string.IsNullOrEmpty(firstPart))
                 return firstPart;
 
             return firstPart + ", " + prevalue;

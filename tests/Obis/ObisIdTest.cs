@@ -118,6 +118,7 @@ namespace DRATEVEX.Obis.Test
         [DataRow("7-0:3.0.0*3", "Betriebsvolumen+ (Zählerstand), Vorwert 3")]
         [DataRow("6-0:10.0.0*255", "Temperatur")]
         [DataRow("1-0:200.8.0*255", "")]
+        [DataRow("7-0:200.0.0*3", "")]
         public void GivesText(string text, string expected)
         {
             var id = new ObisId(text);
