@@ -360,7 +360,7 @@ namespace DRATEVEX.Metering.Sml.Messages
 					break;
 				// Unknown tags fail here before any body bytes are consumed.
 				default:
-					throw new ArgumentOutOfRangeException(String.Format("Invalid MessageBodyChoice: {0:X4}", (uint)choice));
+					throw new SmlException(String.Format("Invalid MessageBodyChoice: {0:X4}", (uint)choice));
 			}
 			Body.Read(reader);
 

@@ -69,32 +69,40 @@ namespace DRATEVEX.Metering.Sml.Streams
             {
                 if (HasTransportFrame)
                 {
-                    if (currentState == State.EndOfFile)
+                    // Skips padding, the end block and the start block of a following frame, so
+                    // the end is reported only when the source holds no further data.
+                    while (currentState != State.EndOfFile)
                     {
-                        return true;
-                    }
-                    if (escapeBufferPos >= escapeBufferCount)
-                    {
-                        FillBuffer();
-                    }
-                    if (escapeBufferPos == 0)
-                    {
-                        if (IsEscapeSequence())
+                        if (escapeBufferPos >= escapeBufferCount && !FillBlock())
                         {
-                            FillBuffer();
-                            if (escapeBuffer[0] == END_OF_FILE_TAG)
+                            currentState = State.EndOfFile;
+                        }
+                        else if (escapeBufferPos == 0 && IsEscapeSequence())
+                        {
+                            if (!FillBlock())
                             {
                                 currentState = State.EndOfFile;
-                                return true;
+                            }
+                            else if (escapeBuffer[0] == END_OF_FILE_TAG || escapeBuffer[0] == START_OF_FILE_TAG)
+                            {
+                                ClearBuffer();
+                            }
+                            else
+                            {
+                                return false;
                             }
                         }
+                        else if (escapeBuffer[escapeBufferPos] == 0x00)
+                        {
+                            // Padding before the end block.
+                            escapeBufferPos = escapeBufferCount;
+                        }
+                        else
+                        {
+                            return false;
+                        }
                     }
-                    else if (escapeBuffer[escapeBufferPos] == 0x00)
-                    {
-                        currentState = State.EndOfFile;
-                        return true;
-                    }
-                    return false;
+                    return true;
                 }
                 // In unframed mode this needs a source that supports Position and Length.
                 return stream.Position == stream.Length;
@@ -150,6 +158,23 @@ namespace DRATEVEX.Metering.Sml.Streams
             // returns false, and the next call reads only 1 byte at offset 3.
             escapeBufferCount += stream.Read(escapeBuffer, escapeBufferCount, LENGTH_OF_BUFFER - escapeBufferCount);
             return escapeBufferCount == LENGTH_OF_BUFFER;
+        }
+
+        /// <summary>
+        /// Fills the block while the source still delivers bytes; false when it ends first.
+        /// </summary>
+        private bool FillBlock()
+        {
+            int before;
+            do
+            {
+                before = escapeBufferCount;
+                if (FillBuffer())
+                {
+                    return true;
+                }
+            } while (escapeBufferCount > before);
+            return false;
         }
 
         private void ClearBuffer()
@@ -234,7 +259,7 @@ namespace DRATEVEX.Metering.Sml.Streams
                                     return -1;
                                 case START_OF_FILE_TAG:
                                     ClearBuffer();
-                                    break;
+                                    return ReadByte();
                             }
                         }
                         return ReadNextByte();
@@ -255,7 +280,8 @@ namespace DRATEVEX.Metering.Sml.Streams
                             return -1;
                         case START_OF_FILE_TAG:
                             ClearBuffer();
-                            break;
+                            currentState = State.Reading;
+                            return ReadByte();
                     }
                     currentState = State.Reading;
                     return ReadNextByte();

@@ -558,6 +558,17 @@ namespace DRATEVEX.Metering.Sml.Streams
             } while ((next & FieldTypeMasks.AdditionalLengthByte) != 0);
         }
 
+        private void ReadData()
+        {
+            for (int done = 0; done < dataLength; )
+            {
+                int n = stream.Read(dataBytes, done, dataLength - done);
+                if (n <= 0)
+                    throw new UnexpectedEndOfSmlStream();
+                done += n;
+            }
+        }
+
         private bool Read()
         {
             int v = stream.ReadByte();
@@ -583,7 +594,7 @@ namespace DRATEVEX.Metering.Sml.Streams
                 if (dataLength > dataBytes.Length)
                     dataBytes = new byte[dataLength];
 
-                stream.Read(dataBytes, 0, dataLength);
+                ReadData();
             }
             else
             {
@@ -605,7 +616,7 @@ namespace DRATEVEX.Metering.Sml.Streams
                     dataBytes = new byte[dataLength];
                 }
 
-                stream.Read(dataBytes, 0, dataLength);
+                ReadData();
             }
 
             return true;
