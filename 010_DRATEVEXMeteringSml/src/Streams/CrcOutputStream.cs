@@ -1,16 +1,17 @@
 using System;
 using System.IO;
+using DRATEVEX.Pc_Utils.CRC;
 
 namespace DRATEVEX.Metering.Sml.Streams
 {
     /// <summary>
-    /// Passes every byte written on to the target stream and keeps the SML CRC (CRC-16/X-25:
-    /// reflected 0x1021, init 0xFFFF, final XOR 0xFFFF) of them.
+    /// Passes every byte written on to the target stream and keeps them for the SML CRC
+    /// (CRC-16/X-25).
     /// </summary>
     public class CrcOutputStream : Stream
     {
         private readonly Stream stream;
-        private ushort crc = 0xFFFF;
+        private readonly MemoryStream written = new MemoryStream();
 
         public CrcOutputStream(Stream stream)
         {
@@ -25,23 +26,21 @@ namespace DRATEVEX.Metering.Sml.Streams
         {
             get
             {
-                ushort value = (ushort)(crc ^ 0xFFFF);
+                ushort value = Crc16X25.Compute(written.GetBuffer(), 0, (int)written.Length);
                 return (ushort)((value << 8) | (value >> 8));
             }
         }
 
-        public override void WriteByte(byte value)
-        {
-            crc ^= value;
-            for (int bit = 0; bit < 8; bit++)
-                crc = (crc & 1) != 0 ? (ushort)((crc >> 1) ^ 0x8408) : (ushort)(crc >> 1);
-            stream.WriteByte(value);
-        }
-
         public override void Write(byte[] buffer, int offset, int count)
         {
-            for (int i = offset; i < offset + count; i++)
-                WriteByte(buffer[i]);
+            written.Write(buffer, offset, count);
+            stream.Write(buffer, offset, count);
+        }
+
+        public override void WriteByte(byte value)
+        {
+            written.WriteByte(value);
+            stream.WriteByte(value);
         }
 
         public override void Flush() { stream.Flush(); }
