@@ -257,9 +257,8 @@ namespace DRATEVEX.Metering.Ipt.Client
 
             pushTarget = new PushTarget(targetName, pushDataReceivedDelegate);
 
-            SendIptMessage(new PushTargetRegisterRequest(targetName, 1440, 1));
-
             commandResponseReceivedEvent = new ManualResetEvent(false);
+            SendIptMessage(new PushTargetRegisterRequest(targetName, 1440, 1));
             if (!commandResponseReceivedEvent.WaitOne(RequestTimeout))
             {
                 return false;
@@ -267,7 +266,7 @@ namespace DRATEVEX.Metering.Ipt.Client
 
             commandResponseReceivedEvent = null;
 
-            return false;
+            return lastPushTargetRegisterResponseTag == PushTargetRegisterResponseTag.Success;
         }
 
         public List<ConnectedDeviceResponse.DeviceInfo> GetConnectedDevices(string filter)
@@ -357,9 +356,8 @@ namespace DRATEVEX.Metering.Ipt.Client
 
             lastConnectionOpenResponseTag = ConnectionOpenResponseTag.ConnectionFailed;
 
-            SendIptMessage(new ConnectionOpenRequest(targetAddress));
-
             commandResponseReceivedEvent = new ManualResetEvent(false);
+            SendIptMessage(new ConnectionOpenRequest(targetAddress));
             if (!commandResponseReceivedEvent.WaitOne(RequestTimeout))
             {
                 Console.WriteLine($"{targetAddress} -> connect timeout");
@@ -389,9 +387,8 @@ namespace DRATEVEX.Metering.Ipt.Client
                 return;
             }
 
-            SendIptMessage(new ConnectionCloseRequest());
-
             commandResponseReceivedEvent = new ManualResetEvent(false);
+            SendIptMessage(new ConnectionCloseRequest());
             commandResponseReceivedEvent.WaitOne(RequestTimeout);
             commandResponseReceivedEvent = null;
 
@@ -783,7 +780,7 @@ namespace DRATEVEX.Metering.Ipt.Client
                     return true;
             }
 
-            Logger.Info("Received: Unknown command: {0:X4}", header.Tag);
+            Logger.Info("Received: Unknown command: {0:X4}", (ushort)header.Tag);
             SendIptMessage(new UnknownCommandResponse(header.SequenceNumber, header.Tag));
             return true;
         }
@@ -818,6 +815,7 @@ namespace DRATEVEX.Metering.Ipt.Client
             {
                 if (pushTarget == null)
                 {
+                    commandResponseReceivedEvent.Set();
                     return true;
                 }
                 pushTarget.ChannelNumber = msg.ChannelNumber;
@@ -1012,7 +1010,7 @@ namespace DRATEVEX.Metering.Ipt.Client
             switch (CurrentState)
             {
                 case ClientState.Connected:
-                    SendIptMessage(new ConnectionOpenResponse(ConnectionOpenResponseTag.IPTClientIsAlreadyBusy));
+                    SendIptMessage(new ConnectionOpenResponse(ConnectionOpenResponseTag.IPTClientIsAlreadyBusy) { SequenceNumber = msg.SequenceNumber });
                     return true;
 
                 case ClientState.Linked:
@@ -1022,12 +1020,12 @@ namespace DRATEVEX.Metering.Ipt.Client
                             msg.SubTargetAddress))
                         {
                             SendIptMessage(
-                                new ConnectionOpenResponse(ConnectionOpenResponseTag.ConnectionRequestRejected));
+                                new ConnectionOpenResponse(ConnectionOpenResponseTag.ConnectionRequestRejected) { SequenceNumber = msg.SequenceNumber });
                             return true;
                         }
                     }
 
-                    SendIptMessage(new ConnectionOpenResponse(ConnectionOpenResponseTag.ConnectedSuccessfully));
+                    SendIptMessage(new ConnectionOpenResponse(ConnectionOpenResponseTag.ConnectedSuccessfully) { SequenceNumber = msg.SequenceNumber });
                     CurrentState = ClientState.Connected;
 
                     return true;

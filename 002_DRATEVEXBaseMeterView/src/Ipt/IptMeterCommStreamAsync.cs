@@ -36,7 +36,7 @@ namespace DRATEVEX.BaseMeter.View.Ipt
                 return false;
             }
 
-            if (this.iptClient.Connect(iptParams.TargetAddress) != ConnectionOpenResponseTag.Success)
+            if (this.iptClient.Connect(iptParams.TargetAddress) != ConnectionOpenResponseTag.ConnectedSuccessfully)
             {
                 return false;
             }
