@@ -12,7 +12,7 @@ namespace DRATEVEX.Metering.Base.Driver
         /// <summary>
         /// RetryOnErrorCount, DataTarget and DeviceActionErrorBehavior are not taken from the
         /// definition and keep their defaults, so no retries are made until set. Throws if
-        /// actionDefinition or its Parameters is null.
+        /// actionDefinition is null.
         /// </summary>
         public DeviceAction(DeviceActionDefinition actionDefinition)
         {

@@ -55,7 +55,8 @@ namespace DRATEVEX.ModbusDinRailMeters
 
             if (rawData.Count == registerCount)       // data is complete and no ErrorCode in data
             {
-                foreach (RegisterDefinition register in registers)
+                // None slots got no sub-request, so they have no record to match.
+                foreach (RegisterDefinition register in registers.Where(r => r.Register != DataRegisters.None))
                 {
                     if (rawData.Count > 0)
                     {

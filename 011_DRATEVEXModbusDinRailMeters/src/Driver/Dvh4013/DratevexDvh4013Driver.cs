@@ -1,11 +1,13 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using DRATEVEX.Common.Units;
 using DRATEVEX.Common.Utils.Log;
 using DRATEVEX.Metering.Base;
-using DRATEVEX.Metering.Base.Comm.Utils;
 using DRATEVEX.Metering.Base.Data;
 using DRATEVEX.Metering.Base.Driver;
+using DRATEVEX.Metering.Obis;
 using DRATEVEX.ModbusDinRailMeters.Utils;
 
 namespace DRATEVEX.ModbusDinRailMeters.Driver.Dvh4013
@@ -91,14 +93,24 @@ namespace DRATEVEX.ModbusDinRailMeters.Driver.Dvh4013
 	    }
 
         /// <summary>
+        /// Reads the tariff (energy) registers, each under its OBIS id.
+        /// </summary>
+        public async Task<BillingList> ReadList(DeviceAction action, CancellationToken token)
+        {
+	        var list = new BillingList();
+	        foreach (var register in RegisterIds.RegisterMappingDictionary.Values.Where(r => r.Unit == Unit.WattHour))
+	        {
+		        var value = await communication.ReadRegister(register.Register, token);
+		        list.Values.Add(new BillingValue { RegisterId = new ObisId((ulong)value.Register).ToString(), Value = (decimal)value.Value, Unit = value.Unit });
+	        }
+
+	        return list;
+        }
+
+        /// <summary>
         /// Actions this driver does not implement throw NotSupportedException rather than returning
         /// an empty result.
         /// </summary>
-        public Task<BillingList> ReadList(DeviceAction action, CancellationToken token)
-        {
-	        throw new NotSupportedException();
-        }
-
         public Task<TimeSeries<TimeSeriesValue>> ReadTimeSeries(DeviceAction action, DeviceTime from, DeviceTime until, CancellationToken token)
         {
 	        throw new NotSupportedException();

@@ -1,0 +1,9 @@
+namespace DRATEVEX.Metering.Base.Driver
+{
+    public enum DeviceActionType
+    {
+        ReadList,
+        ReadDateTime,
+        WriteDateTime
+    }
+}

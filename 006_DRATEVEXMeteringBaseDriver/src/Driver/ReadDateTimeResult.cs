@@ -1,0 +1,11 @@
+using System;
+
+namespace DRATEVEX.Metering.Base.Driver
+{
+    public class ReadDateTimeResult
+    {
+        public DeviceTime DeviceTime { get; set; }
+
+        public DateTime SystemTime { get; set; }
+    }
+}
