@@ -15,6 +15,7 @@ namespace DRATEVEX.Examples
             {
                 case "obis": return ObisExample.Run(rest);
                 case "ipt": return IptExample.Run(rest);
+                case "dvh4013": return Dvh4013Example.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
                     return 1;
