@@ -15,6 +15,7 @@ namespace DRATEVEX.Stubs
             {
                 case "ipt-master": return IptMaster.Run(rest);
                 case "h40-meter": return H40MeterStandIn.Run(rest);
+                case "ethmod": return EthModR4StandIn.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> <args>");
                     return 1;
