@@ -396,6 +396,7 @@ namespace DRATEVEX.Metering.MBus
     [Flags]
     public enum MBusStatus : byte
     {
+        NoError = 0x00,
         Counter1And2CodedSignedBinary = 0x01,
         Counter1And2StoredAtFixedDate = 0x02,
         PowerLow = 0x04,
@@ -407,7 +408,9 @@ namespace DRATEVEX.Metering.MBus
     {
         Unknown = 0,
         Calling = 1,
-        Reply = 2
+        Reply = 2,
+        MasterToSlave = Calling,
+        SlaveToMaster = Reply
     }
 
     /// <summary>

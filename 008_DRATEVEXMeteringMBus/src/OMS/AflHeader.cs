@@ -9,7 +9,7 @@ namespace DRATEVEX.Metering.MBus.OMS
     /// Fragmentation layer header; optional fields are read in a fixed order set by the presence
     /// bits of the fragmentation control byte.
     /// </summary>
-    public class AflHeader : IFrameHeader
+    public partial class AflHeader : IFrameHeader
     {
         public byte ControlInformationField { get; set; }
 

@@ -10,7 +10,7 @@ namespace DRATEVEX.Metering.MBus.OMS
     /// Extended link layer header. The CI value itself selects the variant; Type1 has only CC and
     /// ACC.
     /// </summary>
-    public class EllHeader : IFrameHeader
+    public partial class EllHeader : IFrameHeader
     {
         public byte ControlInformationField { get; set; }
 

@@ -436,7 +436,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                 if(data[nextStart] == 0x2F)
                     break;
 
-                VariableDataBlock variableDataBlock = new VariableDataBlock(ManufacturerSpecificDecoding : true);
+                VariableDataBlock variableDataBlock = new VariableDataBlock(lsbFirst : true);
                 var               readBytes         = variableDataBlock.Parse(data, nextStart);
                 if(readBytes == 0)
                     break;
