@@ -125,9 +125,8 @@ namespace DRATEVEX.Metering.MBus
                   tariff |= (((uint)(input[start + paramSize] & 0x30)) >> 4) << tarifShift;
                   tarifShift += 2;
 
-                  // The unit bit is shifted by the byte's position, so the first extension lands
-                  // at bit 1 and bit 0 is never set here.
-                  deviceUnit |= ((((uint)(input[start + paramSize] & 0x40)) >> 5) << paramSize);
+                  // The unit bit of the n-th extension byte is bit n-1 of the device unit.
+                  deviceUnit |= ((((uint)(input[start + paramSize] & 0x40)) >> 6) << (paramSize - 1));
                   paramSize++;
               }
               while ((input[start + paramSize - 1 ] & 0x80) != 0);

@@ -229,32 +229,6 @@ namespace DRATEVEX.Metering.MBus
     }
 
     /// <summary>
-    /// All other function field values are reserved.
-    /// </summary>
-    public enum MeterTelegramContents
-    {
-        /// <summary>
-        /// Standard values: (non-fixed value status) instantaneous, maximum, minimum, error state
-        /// </summary>
-        Standard = 0b00,
-
-        /// <summary>
-        /// Signed values (non-fixed value status)
-        /// </summary>
-        Signed = 0b01,
-
-        /// <summary>
-        /// Static telegram contents (fixed value status) instantaneous
-        /// </summary>
-        Static = 0b10,
-
-        /// <summary>
-        /// Reserved
-        /// </summary>
-        Reserved = 0b11
-    }
-
-    /// <summary>
     /// The storage number byte tells in which storage the value was memorized. A value which is measured at
     /// the date of setting the storage number (SetDateValues) which can be adjusted to the "real-time"
     /// clock, for example, "set date" f or a time adjustment is implicitly interrogated to its time. In
@@ -329,13 +303,6 @@ namespace DRATEVEX.Metering.MBus
         String = 1,
         Integer = 2,
         Float = 3
-    }
-
-    public enum EncryptionMode
-    {
-        NoEncryption = 0,
-        StaticInitializationVector = 4,
-        DynamicInitializationVector = 5
     }
 
     public enum MBusMedium

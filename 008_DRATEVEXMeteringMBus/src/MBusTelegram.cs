@@ -14,6 +14,7 @@ namespace DRATEVEX.Metering.MBus
         {
             this.controlField = controlField;
             this.addressField = addressField;
+            rawData = new byte[] { 0x10, controlField, addressField, (byte)(controlField + addressField), 0x16 };
 
             TelegramFormat = TelegramFormat.ShortFrame;
         }
@@ -235,6 +236,7 @@ namespace DRATEVEX.Metering.MBus
                     default:
                         if (TelegramFormat == TelegramFormat.Invalid)
                             return false;
+                        rawData = data.ToArray();
                         return true;
                 }
             }

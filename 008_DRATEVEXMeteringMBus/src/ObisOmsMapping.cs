@@ -21,7 +21,6 @@ namespace DRATEVEX.Metering.MBus
 			new VifMappingItem(ObisOms.Time,                                             SpecificValueType.TypeF, StorageNumberMatchingMode.CurrentValue, 109, true),
 			new VifMappingItem(ObisOms.Date,                                             SpecificValueType.TypeG, StorageNumberMatchingMode.CurrentValue, 108, true),
 			new VifMappingItem(ObisOms.LocalDateAtSetDate,                               SpecificValueType.TypeG, StorageNumberMatchingMode.SetDateValue, 108, true),
-			new VifMappingItem(ObisOms.LocalDateOfRecentMeterValue,                      Unit.Unknown,      0x74, 3, 0, true),
 			new VifMappingItem(ObisOms.LocalDateOfRecentMeterValue,                      SpecificValueType.TypeF, StorageNumberMatchingMode.RecentValue, 109, true),
 			new VifMappingItem(ObisOms.LocalDateOfRecentMeterValue,                      SpecificValueType.TypeG, StorageNumberMatchingMode.RecentValue, 108, true),
 
@@ -32,7 +31,6 @@ namespace DRATEVEX.Metering.MBus
 			new VifMappingItem(ObisOms.ActualityDuration,                                Unit.Unknown,      0x74, 0x3, 0),
 
 			new VifMappingItem(ObisOms.PowerEnergyFlowAverageCurrentValue,               Unit.Power,        0x30, 0x07, 0, true),
-			new VifMappingItem(ObisOms.FlowRateAverageCurrentValue,                      Unit.VolumeRate,   0x38, 0x07,           -3, true),
 			new VifMappingItem(ObisOms.GasVolumeMeasuringConditionsForwardAbsolute,      Unit.Volume,   0x903A,  0x700, -6),
 			new VifMappingItem(ObisOms.GasVolumeMeasuringConditionsForwardAbsolute,      Unit.Volume,   0x90FD3A, 0x70000, -3),
 			new VifMappingItem(ObisOms.GasVolumeTemperatureConvertedForwardAbsolute,     Unit.Volume,   0x10,  0x7, -6),
@@ -75,6 +73,7 @@ namespace DRATEVEX.Metering.MBus
 			new VifMappingItem(ObisOms.HotWaterVolumeAccumulatedTotalSetDateValue,       Unit.Volume, StorageNumberMatchingMode.SetDateValue, 0x10, 0x07, -6),
 			new VifMappingItem(ObisOms.HotWaterVolumeAccumulatedTotalSetDateValue,       Unit.Volume, StorageNumberMatchingMode.SetDateValue, 0x907D, 0x700, -3),
 			new VifMappingItem(ObisOms.HotWaterFlowRateCurrentValue,                     Unit.VolumeRateCorrected, StorageNumberMatchingMode.CurrentValue, 0x38, 0x07, -6),
+			new VifMappingItem(ObisOms.FlowRateAverageCurrentValue,                      Unit.VolumeRate,   0x38, 0x07,           -6, true),
 			new VifMappingItem(ObisOms.ActiveEnergyImportCurrentValue,                   Unit.WattHour, StorageNumberMatchingMode.CurrentValue, 0x0000, 0x7, -3),
 			new VifMappingItem(ObisOms.ActiveEnergyImportCurrentValue,                   Unit.WattHour, StorageNumberMatchingMode.CurrentValue, 0xFB00, 0x1, 5),
 			new VifMappingItem(ObisOms.ActiveEnergyImportCurrentValue,                   Unit.WattHour, StorageNumberMatchingMode.CurrentValue, 0xFB807D, 0x0100, 8),

@@ -58,9 +58,8 @@ namespace DRATEVEX.Metering.MBus
                 if (pos > 0)
                 {
                     pos--;
-                    values[pos]++;
                     UpdateWildcards();
-                    return true;
+                    return MoveNext();
                 }
                 else
                 {

@@ -107,6 +107,13 @@ namespace DRATEVEX.Metering.MBus.OMS
             Enc = (ExtendedLinkLayerEncryption)((SN & 0xE0000000) >> 29);
             OperatingTime = (SN & 0x1FFFFFF0) >> 4;
             Session = SN & 0x0F;
+            if (Enc == ExtendedLinkLayerEncryption.None)
+            {
+                // Plain payload: skip the PayloadCRC and leave the rest to the following layers.
+                stream.Position += 2;
+                return;
+            }
+
             long bytesLeft = stream.Length - stream.Position;
             byte[] data = new byte[bytesLeft];
             stream.Read(data, 0, data.Length);

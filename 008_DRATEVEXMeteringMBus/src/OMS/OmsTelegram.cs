@@ -62,6 +62,17 @@ namespace DRATEVEX.Metering.MBus.OMS
         public TplHeader TransportLayerHeader => transportLayer;
 
         /// <summary>
+        /// M and A fields of the meter for the IV and the key derivation: a long TPL header (e.g. behind a
+        /// radio adapter) carries the meter's own identity (ident 4, M 2, version, type), else the DLL's.
+        /// </summary>
+        private byte[] MeterManufacturerField => transportLayer != null && !transportLayer.IsShort
+            ? transportLayer.HeaderData.Skip(5).Take(2).ToArray() : dataLinkLayer.ManufacturerField;
+
+        private byte[] MeterAddressField => transportLayer != null && !transportLayer.IsShort
+            ? transportLayer.HeaderData.Skip(1).Take(4).Concat(transportLayer.HeaderData.Skip(7).Take(2)).ToArray()
+            : dataLinkLayer.AddressField;
+
+        /// <summary>
         /// Returns true for encrypted telegrams without parsing any data blocks; Decrypt has to be
         /// called afterwards. A leading 0x2F filler byte means the first two bytes are skipped.
         /// </summary>
@@ -81,7 +92,7 @@ namespace DRATEVEX.Metering.MBus.OMS
             var data = transportLayer?.Data ?? applicationLayer?.Data;
             if(data != null)
             {
-                var start = data[0] == 0x2F ? 2 : 0;
+                var start = data.Length > 0 && data[0] == 0x2F ? 2 : 0;
                 ParseApplicationData(data, start);
                 return true;
             }
@@ -210,7 +221,7 @@ namespace DRATEVEX.Metering.MBus.OMS
         /// The MAC input is the AFL message control field, the 4-byte counter, the optional 2-byte
         /// length, then the TPL header bytes and the still-encrypted data, so the MAC is verified
         /// before decryption. Byte 0 of macData selects the derived key: 0x01 gives the MAC key and
-        /// 0x00 gives the encryption key. The remaining bytes are the counter, four DLL address
+        /// 0x00 gives the encryption key. The remaining bytes are the counter, the meter's four ident
         /// bytes and 0x07 padding up to 16 bytes.
         /// </summary>
         private bool DecryptOmsMode7(byte[] key)
@@ -258,6 +269,7 @@ namespace DRATEVEX.Metering.MBus.OMS
             );
             
             // Mode 7 additional parameter for 1st K_Mac Key
+            var address = MeterAddressField;
             var macData = new byte[]
             {
                 0x01, // Mode 7 additional parameter
@@ -265,10 +277,10 @@ namespace DRATEVEX.Metering.MBus.OMS
                 authentificationFragmentationLayer.MessageCounter[1],
                 authentificationFragmentationLayer.MessageCounter[2],
                 authentificationFragmentationLayer.MessageCounter[3],
-                dataLinkLayer.AddressField[0],
-                dataLinkLayer.AddressField[1],
-                dataLinkLayer.AddressField[2],
-                dataLinkLayer.AddressField[3],
+                address[0],
+                address[1],
+                address[2],
+                address[3],
                 0x07,
                 0x07,
                 0x07,
@@ -306,18 +318,20 @@ namespace DRATEVEX.Metering.MBus.OMS
 
         private bool DecryptOmsMode5(byte[] key)
         {
-            // The 16-byte IV is the 2 manufacturer bytes, the 6 DLL address bytes, and the access
+            // The 16-byte IV is the meter's 2 manufacturer bytes and 6 address bytes, and the access
             // number repeated 8 times.
+            var manufacturer = MeterManufacturerField;
+            var address = MeterAddressField;
             var iv = new[]
             {
-                dataLinkLayer.ManufacturerField[0],
-                dataLinkLayer.ManufacturerField[1],
-                dataLinkLayer.AddressField[0],
-                dataLinkLayer.AddressField[1],
-                dataLinkLayer.AddressField[2],
-                dataLinkLayer.AddressField[3],
-                dataLinkLayer.AddressField[4],
-                dataLinkLayer.AddressField[5],
+                manufacturer[0],
+                manufacturer[1],
+                address[0],
+                address[1],
+                address[2],
+                address[3],
+                address[4],
+                address[5],
                 transportLayer.AccessNumber,
                 transportLayer.AccessNumber,
                 transportLayer.AccessNumber,
@@ -338,8 +352,11 @@ namespace DRATEVEX.Metering.MBus.OMS
             if(payload.Count == 0)
                 return false;
 
-            var start = payload[0] == 0x2F ? 2 : 0;
-            ParseApplicationData(payload, start);
+            // A wrong key gives no leading 2F 2F.
+            if(payload[0] != EncryptionVerification || payload[1] != EncryptionVerification)
+                return false;
+
+            ParseApplicationData(payload, 2);
 
             return true;
         }
@@ -421,9 +438,9 @@ namespace DRATEVEX.Metering.MBus.OMS
         }
 
         /// <summary>
-        /// Replaces any previous blocks. Parsing stops at a 0x2F filler byte or when a block
-        /// consumes 0 bytes, because otherwise the loop would never advance. The last byte on its
-        /// own is never parsed as a block.
+        /// Replaces any previous blocks. Parsing stops at a 0x2F filler byte, at DIF 0x0F/0x1F
+        /// (manufacturer specific data follows) or when a block consumes 0 bytes, because otherwise
+        /// the loop would never advance. The last byte on its own is never parsed as a block.
         /// </summary>
         private void ParseApplicationData(IList<byte> data, int start)
         {
@@ -433,7 +450,7 @@ namespace DRATEVEX.Metering.MBus.OMS
 
             while(nextStart < data.Count - 1)
             {
-                if(data[nextStart] == 0x2F)
+                if(data[nextStart] == 0x2F || data[nextStart] == 0x0F || data[nextStart] == 0x1F)
                     break;
 
                 VariableDataBlock variableDataBlock = new VariableDataBlock(lsbFirst : true);
