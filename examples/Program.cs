@@ -14,6 +14,8 @@ namespace DRATEVEX.Examples
             switch (args.FirstOrDefault())
             {
                 case "obis": return ObisExample.Run(rest);
+                case "mbus": return MBusExample.RunWired(rest);
+                case "oms": return MBusExample.RunWireless(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
                     return 1;
