@@ -14,6 +14,9 @@ namespace DRATEVEX.Examples
             switch (args.FirstOrDefault())
             {
                 case "obis": return ObisExample.Run(rest);
+                case "firmware": return FirmwareExample.Run(rest);
+                case "update": return UpdateExample.Run(rest);
+                case "json": return JsonExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
                     return 1;

@@ -123,7 +123,7 @@ namespace DRATEVEX.Updater
 				if (File.Exists(targetFile))
 				{
 					State = UpdaterState.UpdateIsAvailable;
-					Process.Start(targetFile);
+					Process.Start(new ProcessStartInfo(targetFile) { UseShellExecute = true });
 					OnCloseForUpdate();
 					return true;
 				}

@@ -27,7 +27,7 @@ namespace DRATEVEX.Converters.JsonConverters
             var value = jt.Value<string>();
             if (value == null)
             {
-                return string.Empty;
+                return null;
             }
             else if (value.EndsWith("=="))
             {

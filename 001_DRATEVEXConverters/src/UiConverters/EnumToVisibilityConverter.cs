@@ -11,14 +11,14 @@ namespace DRATEVEX.Converters.UiConverters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // A parameter such as "3" shows the element when the enum value equals 3. A parameter
-            // such as "!3" (first character dropped) shows it when the value is not 3.
+            // such as "!3" shows it when the value is not 3.
             if (byte.TryParse((string)parameter, out byte param1) &&
                 value is Enum valueEnum1 &&
                 valueEnum1.GetValue() == param1)
             {
                 return Visibility.Visible;
             }
-            else if (byte.TryParse(parameter.ToString().Remove(0, 1), out byte param2) &&
+            else if (parameter.ToString().StartsWith("!") && byte.TryParse(parameter.ToString().Remove(0, 1), out byte param2) &&
                 value is Enum valueEnum2 &&
                 valueEnum2.GetValue() != param2)
             {

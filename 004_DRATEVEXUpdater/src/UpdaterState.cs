@@ -1,0 +1,11 @@
+namespace DRATEVEX.Updater
+{
+	public enum UpdaterState
+	{
+		NoUpdateInformationAvailable,
+		SearchingForUpdate,
+		NoUpdateAvailable,
+		UpdateIsAvailable,
+		DownloadingUpdate,
+	}
+}

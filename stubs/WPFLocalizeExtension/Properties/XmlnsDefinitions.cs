@@ -1,0 +1,4 @@
+// Stands in for the XAML namespace mapping of the WPFLocalizeExtension package.
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://wpflocalizeextension.codeplex.com", "WPFLocalizeExtension.Extensions")]
