@@ -19,6 +19,9 @@ namespace DRATEVEX.Examples
                 case "mbus": return MBusExample.RunWired(rest);
                 case "oms": return MBusExample.RunWireless(rest);
                 case "sml": return SmlExample.Run(rest);
+                case "firmware": return FirmwareExample.Run(rest);
+                case "update": return UpdateExample.Run(rest);
+                case "json": return JsonExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
                     return 1;
