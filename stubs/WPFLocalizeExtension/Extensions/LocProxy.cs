@@ -1,10 +1,12 @@
 // Stands in for LocProxy of the WPFLocalizeExtension package: Result is the localized text of Source.
 using System.Windows;
+using WPFLocalizeExtension.Engine;
 
 namespace WPFLocalizeExtension.Extensions
 {
     /// <summary>
-    /// Gives the localized text of <see cref="Source"/> in <see cref="Result"/>; for now the text of Source itself.
+    /// Gives the localized text of <see cref="Source"/> in <see cref="Result"/>, looked up by LocalizeDictionary
+    /// with the provider set on this element, if any.
     /// </summary>
     public class LocProxy : FrameworkElement
     {
@@ -28,7 +30,19 @@ namespace WPFLocalizeExtension.Extensions
 
         private static void OnSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((LocProxy)d).Result = e.NewValue?.ToString();
+            ((LocProxy)d).Localize();
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == LocalizeDictionary.ProviderProperty)
+                Localize();
+        }
+
+        private void Localize()
+        {
+            Result = LocalizeDictionary.Instance.GetLocalizedObject(Source?.ToString(), this, LocalizeDictionary.Instance.Culture)?.ToString();
         }
     }
 }
