@@ -14,6 +14,7 @@ namespace DRATEVEX.Examples
             switch (args.FirstOrDefault())
             {
                 case "obis": return ObisExample.Run(rest);
+                case "basemeter": return BaseMeterExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
                     return 1;

@@ -13,6 +13,7 @@ namespace DRATEVEX.Stubs
             var rest = args.Skip(1).ToArray();
             switch (args.FirstOrDefault())
             {
+                case "lmn-meter": return LmnMeter.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> <args>");
                     return 1;

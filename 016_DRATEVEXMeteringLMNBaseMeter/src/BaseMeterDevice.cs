@@ -24,8 +24,9 @@ namespace DRATEVEX.Metering.LMN.BaseMeter
         public const int MeterAddressLower = 17;
 
         private readonly IMeterCommStreamAsync stream;
-        private readonly HdlcFrameReader reader;
+        private readonly FrameStream frames;
         private readonly HdlcFrameWriter writer;
+        private HdlcFrameReader reader;
         private readonly object exchangeLock = new object();
         private int sendSequence;
         private int receiveSequence;
@@ -34,8 +35,7 @@ namespace DRATEVEX.Metering.LMN.BaseMeter
         public BaseMeterDevice(IMeterCommStreamAsync stream)
         {
             this.stream = stream;
-            var frames = new FrameStream(this);
-            reader = new HdlcFrameReader(frames);
+            frames = new FrameStream(this);
             writer = new HdlcFrameWriter(frames);
         }
 
@@ -49,7 +49,10 @@ namespace DRATEVEX.Metering.LMN.BaseMeter
         /// </summary>
         public void Open()
         {
+            // Each port read takes a while, so the reader takes what has come in at once; a new
+            // reader drops what came before.
             stream.DiscardInBuffer();
+            reader = new HdlcFrameReader(new BufferedStream(frames));
             Exchange(new HdlcFrame(HdlcFrameType.SNrm), HdlcFrameType.UA);
             sendSequence = 0;
             receiveSequence = 0;
