@@ -1,6 +1,5 @@
 using System;
 using System.IO.Ports;
-using System.Text;
 using DRATEVEX.Metering.Base;
 using DRATEVEX.Metering.LMN.BaseMeter;
 using DRATEVEX.Metering.Obis;
@@ -25,7 +24,7 @@ namespace DRATEVEX.Examples
             device.Open();
             if (args.Length == 3)
             {
-                Console.WriteLine($"write {args[1]}: {device.Write(new ObisId(args[1]), ParseValue(args[2]))}");
+                Console.WriteLine($"write {args[1]}: {device.Write(new ObisId(args[1]), RegisterValue.Parse(args[2]))}");
             }
 
             foreach (var register in device.ReadInfo().Registers)
@@ -36,17 +35,6 @@ namespace DRATEVEX.Examples
 
             device.Close();
             return 0;
-        }
-
-        private static object ParseValue(string text)
-        {
-            if (bool.TryParse(text, out var flag))
-                return flag;
-            if (ulong.TryParse(text, out var number))
-                return number;
-            if (text.StartsWith("0x"))
-                return Convert.FromHexString(text.Substring(2));
-            return Encoding.ASCII.GetBytes(text.Trim('"'));
         }
     }
 }

@@ -6,8 +6,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Text;
 using DRATEVEX.Metering.Base;
+using DRATEVEX.Metering.LMN.BaseMeter;
 using DRATEVEX.Metering.LMN.HDLC;
 using DRATEVEX.Metering.Obis;
 using DRATEVEX.Metering.Sml;
@@ -34,7 +34,7 @@ namespace DRATEVEX.Stubs
                 var parts = line.Split('#')[0].Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length == 3)
                 {
-                    registers[new ObisId(parts[0])] = (parts[1], ParseValue(parts[2].Trim()));
+                    registers[new ObisId(parts[0])] = (parts[1], RegisterValue.Parse(parts[2].Trim()));
                 }
             }
         }
@@ -52,17 +52,6 @@ namespace DRATEVEX.Stubs
             Console.WriteLine($"LMN meter with {meter.registers.Count} registers on {args[0]}");
             meter.Serve(stream);
             return 0;
-        }
-
-        public static object ParseValue(string text)
-        {
-            if (bool.TryParse(text, out var flag))
-                return flag;
-            if (ulong.TryParse(text, out var number))
-                return number;
-            if (text.StartsWith("0x"))
-                return Convert.FromHexString(text.Substring(2));
-            return Encoding.ASCII.GetBytes(text.Trim('"'));
         }
 
         /// <summary>

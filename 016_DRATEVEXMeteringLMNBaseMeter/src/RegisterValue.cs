@@ -1,5 +1,7 @@
+using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Text;
 using DRATEVEX.Metering.LMN.BaseMeter.Annotations;
 using DRATEVEX.Metering.Obis;
 
@@ -55,6 +57,21 @@ namespace DRATEVEX.Metering.LMN.BaseMeter
             var result = Device.Write(target, value);
             Value = Device.Read(Id);
             return result;
+        }
+
+        /// <summary>
+        /// A value as written in a register file or typed by a user: true or false, a decimal number
+        /// (ulong), 0x and hex bytes, or "text" (its ASCII bytes).
+        /// </summary>
+        public static object Parse(string text)
+        {
+            if (bool.TryParse(text, out var flag))
+                return flag;
+            if (ulong.TryParse(text, out var number))
+                return number;
+            if (text.StartsWith("0x"))
+                return Convert.FromHexString(text.Substring(2));
+            return Encoding.ASCII.GetBytes(text.Trim('"'));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -27,6 +27,7 @@ namespace DRATEVEX.LMN.Test
         private const string MeterPort = "/tmp/lmn-test-B";
         private static Process socat;
         private static BaseMeterDevice device;
+        private static Stream meterStream;
 
         [ClassInitialize]
         public static void Start(TestContext context)
@@ -35,7 +36,7 @@ namespace DRATEVEX.LMN.Test
             for (int i = 0; i < 50 && !(File.Exists(DevicePort) && File.Exists(MeterPort)); i++)
                 Thread.Sleep(100);
             var meter = new LmnMeter(Path.Combine(AppContext.BaseDirectory, "lmn-meter.txt"));
-            var meterStream = new SerialMeterCommStreamAsync(new SerialPort(MeterPort, 921600));
+            meterStream = new SerialMeterCommStreamAsync(new SerialPort(MeterPort, 921600));
             new Thread(() =>
             {
                 try { meter.Serve(meterStream); } catch (Exception) { }
@@ -49,6 +50,7 @@ namespace DRATEVEX.LMN.Test
             device?.Dispose();
             socat?.Kill();
             socat?.WaitForExit();
+            meterStream?.Dispose();
         }
 
         [TestMethod]
@@ -113,6 +115,8 @@ namespace DRATEVEX.LMN.Test
             var key = Convert.FromHexString("2B7E151628AED2A6ABF7158809CF4F3C");
             var z1 = Convert.FromHexString("6BC1BEE22E409F96E93D7E117393172A");
             CollectionAssert.AreEqual(Convert.FromHexString("070A16B46B4D4144F79BDD9DD04A287C"), SymKeyCalculation.Calc(key, z1));
+            // The key window calls it before both keys are entered.
+            Assert.IsNull(SymKeyCalculation.Calc(null, z1));
         }
 
         [TestMethod]
