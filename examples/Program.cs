@@ -14,6 +14,9 @@ namespace DRATEVEX.Examples
             switch (args.FirstOrDefault())
             {
                 case "obis": return ObisExample.Run(rest);
+                case "mbus": return MBusExample.RunWired(rest);
+                case "oms": return MBusExample.RunWireless(rest);
+                case "sml": return SmlExample.Run(rest);
                 case "basemeter": return BaseMeterExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
