@@ -22,6 +22,7 @@ namespace DRATEVEX.Examples
                 case "firmware": return FirmwareExample.Run(rest);
                 case "update": return UpdateExample.Run(rest);
                 case "json": return JsonExample.Run(rest);
+                case "basemeter": return BaseMeterExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
                     return 1;

@@ -17,6 +17,7 @@ namespace DRATEVEX.Stubs
                 case "h40-meter": return H40MeterStandIn.Run(rest);
                 case "ethmod": return EthModR4StandIn.Run(rest);
                 case "xmodem-receiver": return XModemReceiver.Run(rest);
+                case "lmn-meter": return LmnMeter.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> <args>");
                     return 1;
