@@ -97,11 +97,9 @@ namespace DRATEVEX.Stubs
                     new Thread(session.Receive) { IsBackground = true }.Start();
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {
-            }
-            catch (ObjectDisposedException)
-            {
+                // stopped
             }
         }
 
@@ -210,6 +208,11 @@ namespace DRATEVEX.Stubs
 
                 case CommandTag.ConnectionOpenResponse:
                     var caller = session.Caller;
+                    if (seq != session.CalleeSequence)
+                    {
+                        Log($"{session.Account}: answer #{seq} matches no open request");
+                        return true;
+                    }
                     var response = new ConnectionOpenResponse(data).Response;
                     session.Caller = null;
                     if (caller == null || !sessions.Contains(caller))
@@ -359,7 +362,9 @@ namespace DRATEVEX.Stubs
             {
                 target.Caller = session;
                 target.CallerSequence = request.SequenceNumber;
-                target.Send(new ConnectionOpenRequest(request.TargetAddress));
+                var forward = new ConnectionOpenRequest(request.TargetAddress);
+                target.Send(forward);
+                target.CalleeSequence = forward.SequenceNumber;
                 return;
             }
             Log($"{session.Account} -> {request.TargetAddress}: {result}");
@@ -393,6 +398,7 @@ namespace DRATEVEX.Stubs
             public Session Peer;
             public Session Caller;
             public byte CallerSequence;
+            public byte CalleeSequence;
             public string PushTarget;
             public uint PushChannel;
             public ushort PushPacketSize;
@@ -469,9 +475,12 @@ namespace DRATEVEX.Stubs
                             }
                         }
                     }
-                } catch (Exception e) when (!(e is SocketException || e is ObjectDisposedException))
+                } catch (Exception e)
                 {
-                    Log($"{Account}: {e.Message}");
+                    if (!(e is SocketException || e is ObjectDisposedException))
+                    {
+                        Log($"{Account}: {e.Message}");
+                    }
                 }
                 lock (master.sync)
                 {
