@@ -4,14 +4,10 @@ namespace DRATEVEX.Metering.Ipt.Common.Messages
 {
     public enum LoginResponseTag : byte
     {
-        Error = 0,
         Success = 1,
         UnknownAccount = 2,
         WrongPassword = 3,
         AlreadyLoggedOn = 4,
-        Redirect = 5,
-        Locked = 0x0D,
-        Malfunction = 0x0E,
 
         /// <summary>No answer yet (no wire value).</summary>
         Unknown = 0xFF
@@ -22,7 +18,6 @@ namespace DRATEVEX.Metering.Ipt.Common.Messages
         ConnectionFailed = 0,
         ConnectedSuccessfully = 1,
         IPTClientIsAlreadyBusy = 2,
-        NoMaster = 3,
         TargetUnreachable = 4,
 
         /// <summary>The target refused the request (a code outside the public list).</summary>
@@ -31,7 +26,6 @@ namespace DRATEVEX.Metering.Ipt.Common.Messages
 
     public enum PushTargetRegisterResponseTag : byte
     {
-        Error = 0,
         Success = 1,
         Rejected = 2,
 
@@ -54,7 +48,6 @@ namespace DRATEVEX.Metering.Ipt.Common.Messages
     public enum PushDataTransferStatus : byte
     {
         None = 0,
-        Ack = 0x20,
         Syn = 0x40,
         Final = 0x80
     }
