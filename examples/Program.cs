@@ -15,6 +15,9 @@ namespace DRATEVEX.Examples
             {
                 case "obis": return ObisExample.Run(rest);
                 case "ipt": return IptExample.Run(rest);
+                case "mbus": return MBusExample.RunWired(rest);
+                case "oms": return MBusExample.RunWireless(rest);
+                case "sml": return SmlExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
                     return 1;
