@@ -1,7 +1,5 @@
-using System.Windows;
 using DRATEVEX.Metering.LMN.BaseMeter;
 using DRATEVEX.Metering.Obis;
-using MahApps.Metro.Controls;
 
 namespace DRATEVEX.BaseMeter.View.RegisterEditControls
 {
@@ -9,7 +7,7 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
     /// Picks one of the given items for a register; the caller reads SelectedItem after ShowDialog
     /// returns true. SelectedItem is null when current is none of the items and nothing was picked.
     /// </summary>
-    public partial class EditComboSelectionWindow : MetroWindow
+    public partial class EditComboSelectionWindow : DialogWindow
     {
         private readonly RegisterValue register;
 
@@ -27,17 +25,5 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
         public object[] Items { get; }
 
         public object SelectedItem { get; set; }
-
-        private void OnCancel(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-            Close();
-        }
-
-        private void OnApply(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
-            Close();
-        }
     }
 }

@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Windows;
-using DRATEVEX.BaseMeter.View.Annotations;
 using DRATEVEX.Metering.Obis;
-using MahApps.Metro.Controls;
 
 namespace DRATEVEX.BaseMeter.View.RegisterEditControls
 {
@@ -14,11 +9,9 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
     /// Edits a list of OBIS ids, one a line; OK is enabled only while every line is an OBIS id. The
     /// caller reads SelectedIds after ShowDialog returns true.
     /// </summary>
-    public partial class EditObisListWindow : MetroWindow, INotifyPropertyChanged
+    public partial class EditObisListWindow : DialogWindow
     {
         private string text;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public EditObisListWindow(List<ObisId> ids)
         {
@@ -42,23 +35,5 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
         public bool IsValid => Lines.All(l => ObisId.TryParseString(l, out _));
 
         public List<ObisId> SelectedIds => Lines.Select(l => new ObisId(l)).ToList();
-
-        [NotifyPropertyChangedInvocator]
-        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        private void OnCancel(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-            Close();
-        }
-
-        private void OnApply(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
-            Close();
-        }
     }
 }

@@ -1,5 +1,3 @@
-using System.Windows;
-using MahApps.Metro.Controls;
 using WPFLocalizeExtension.Engine;
 
 namespace DRATEVEX.BaseMeter.View.RegisterEditControls
@@ -7,7 +5,7 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
     /// <summary>
     /// Asks to confirm the action the message names; ShowDialog returns true on OK.
     /// </summary>
-    public partial class EditResetRegisterWindow : MetroWindow
+    public partial class EditResetRegisterWindow : DialogWindow
     {
         public EditResetRegisterWindow(string messageKey)
         {
@@ -17,17 +15,5 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
         }
 
         public string Message { get; }
-
-        private void OnCancel(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-            Close();
-        }
-
-        private void OnApply(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
-            Close();
-        }
     }
 }

@@ -1,8 +1,6 @@
-using System.Windows;
 using DRATEVEX.Metering.LMN.BaseMeter;
 using DRATEVEX.Metering.LMN.BaseMeter.Utils;
 using DRATEVEX.Metering.Obis;
-using MahApps.Metro.Controls;
 
 namespace DRATEVEX.BaseMeter.View.RegisterEditControls
 {
@@ -10,7 +8,7 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
     /// Edits the tariff configuration flags of a register; the caller reads Value after ShowDialog
     /// returns true. A register holding no ulong starts with no flag set.
     /// </summary>
-    public partial class EditTariffConfigurationWindow : MetroWindow
+    public partial class EditTariffConfigurationWindow : DialogWindow
     {
         private readonly RegisterValue register;
 
@@ -48,18 +46,6 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
         private void SetFlag(TariffConfiguration flag, bool set)
         {
             Value = set ? Value | flag : Value & ~flag;
-        }
-
-        private void OnCancel(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-            Close();
-        }
-
-        private void OnApply(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
-            Close();
         }
     }
 }

@@ -1,9 +1,5 @@
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
-using DRATEVEX.BaseMeter.View.Annotations;
-using MahApps.Metro.Controls;
 using WPFLocalizeExtension.Engine;
 
 namespace DRATEVEX.BaseMeter.View.RegisterEditControls
@@ -12,12 +8,10 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
     /// Edits a text; OK is enabled only while the text matches the pattern, else the error text is
     /// shown. The caller reads Value after ShowDialog returns true.
     /// </summary>
-    public partial class EditTextWindow : MetroWindow, INotifyPropertyChanged
+    public partial class EditTextWindow : DialogWindow
     {
         private readonly string pattern;
         private string input;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public EditTextWindow(string titleKey, string text, string pattern, int maxLength, string errorKey)
         {
@@ -52,23 +46,5 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
         public Visibility ErrorVisibility => IsValid ? Visibility.Collapsed : Visibility.Visible;
 
         private static string Localize(string key) => (string)LocalizeDictionary.Instance.GetLocalizedObject(key, null, LocalizeDictionary.Instance.Culture);
-
-        [NotifyPropertyChangedInvocator]
-        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        private void OnCancel(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-            Close();
-        }
-
-        private void OnApply(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
-            Close();
-        }
     }
 }
