@@ -15,6 +15,7 @@ namespace DRATEVEX.Examples
             {
                 case "obis": return ObisExample.Run(rest);
                 case "ipt": return IptExample.Run(rest);
+                case "dvh4013": return Dvh4013Example.Run(rest);
                 case "mbus": return MBusExample.RunWired(rest);
                 case "oms": return MBusExample.RunWireless(rest);
                 case "sml": return SmlExample.Run(rest);
