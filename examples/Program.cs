@@ -14,6 +14,7 @@ namespace DRATEVEX.Examples
             switch (args.FirstOrDefault())
             {
                 case "obis": return ObisExample.Run(rest);
+                case "ipt": return IptExample.Run(rest);
                 case "mbus": return MBusExample.RunWired(rest);
                 case "oms": return MBusExample.RunWireless(rest);
                 case "sml": return SmlExample.Run(rest);
