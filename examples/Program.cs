@@ -14,14 +14,14 @@ namespace DRATEVEX.Examples
             switch (args.FirstOrDefault())
             {
                 case "obis": return ObisExample.Run(rest);
+                case "firmware": return FirmwareExample.Run(rest);
+                case "update": return UpdateExample.Run(rest);
+                case "json": return JsonExample.Run(rest);
                 case "ipt": return IptExample.Run(rest);
                 case "dvh4013": return Dvh4013Example.Run(rest);
                 case "mbus": return MBusExample.RunWired(rest);
                 case "oms": return MBusExample.RunWireless(rest);
                 case "sml": return SmlExample.Run(rest);
-                case "firmware": return FirmwareExample.Run(rest);
-                case "update": return UpdateExample.Run(rest);
-                case "json": return JsonExample.Run(rest);
                 case "basemeter": return BaseMeterExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");

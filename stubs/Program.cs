@@ -13,10 +13,10 @@ namespace DRATEVEX.Stubs
             var rest = args.Skip(1).ToArray();
             switch (args.FirstOrDefault())
             {
+                case "xmodem-receiver": return XModemReceiver.Run(rest);
                 case "ipt-master": return IptMaster.Run(rest);
                 case "h40-meter": return H40MeterStandIn.Run(rest);
                 case "ethmod": return EthModR4StandIn.Run(rest);
-                case "xmodem-receiver": return XModemReceiver.Run(rest);
                 case "lmn-meter": return LmnMeter.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> <args>");
