@@ -17,6 +17,11 @@ namespace DRATEVEX.Examples
                 case "firmware": return FirmwareExample.Run(rest);
                 case "update": return UpdateExample.Run(rest);
                 case "json": return JsonExample.Run(rest);
+                case "ipt": return IptExample.Run(rest);
+                case "dvh4013": return Dvh4013Example.Run(rest);
+                case "mbus": return MBusExample.RunWired(rest);
+                case "oms": return MBusExample.RunWireless(rest);
+                case "sml": return SmlExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
                     return 1;

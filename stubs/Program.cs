@@ -14,6 +14,8 @@ namespace DRATEVEX.Stubs
             switch (args.FirstOrDefault())
             {
                 case "xmodem-receiver": return XModemReceiver.Run(rest);
+                case "ipt-master": return IptMaster.Run(rest);
+                case "h40-meter": return H40MeterStandIn.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> <args>");
                     return 1;

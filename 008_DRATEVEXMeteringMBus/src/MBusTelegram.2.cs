@@ -229,32 +229,6 @@ namespace DRATEVEX.Metering.MBus
     }
 
     /// <summary>
-    /// All other function field values are reserved.
-    /// </summary>
-    public enum MeterTelegramContents
-    {
-        /// <summary>
-        /// Standard values: (non-fixed value status) instantaneous, maximum, minimum, error state
-        /// </summary>
-        Standard = 0b00,
-
-        /// <summary>
-        /// Signed values (non-fixed value status)
-        /// </summary>
-        Signed = 0b01,
-
-        /// <summary>
-        /// Static telegram contents (fixed value status) instantaneous
-        /// </summary>
-        Static = 0b10,
-
-        /// <summary>
-        /// Reserved
-        /// </summary>
-        Reserved = 0b11
-    }
-
-    /// <summary>
     /// The storage number byte tells in which storage the value was memorized. A value which is measured at
     /// the date of setting the storage number (SetDateValues) which can be adjusted to the "real-time"
     /// clock, for example, "set date" f or a time adjustment is implicitly interrogated to its time. In
@@ -331,13 +305,6 @@ namespace DRATEVEX.Metering.MBus
         Float = 3
     }
 
-    public enum EncryptionMode
-    {
-        NoEncryption = 0,
-        StaticInitializationVector = 4,
-        DynamicInitializationVector = 5
-    }
-
     public enum MBusMedium
     {
         Others = 0,
@@ -396,6 +363,7 @@ namespace DRATEVEX.Metering.MBus
     [Flags]
     public enum MBusStatus : byte
     {
+        NoError = 0x00,
         Counter1And2CodedSignedBinary = 0x01,
         Counter1And2StoredAtFixedDate = 0x02,
         PowerLow = 0x04,
@@ -407,7 +375,9 @@ namespace DRATEVEX.Metering.MBus
     {
         Unknown = 0,
         Calling = 1,
-        Reply = 2
+        Reply = 2,
+        MasterToSlave = Calling,
+        SlaveToMaster = Reply
     }
 
     /// <summary>
