@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Runtime.Versioning;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -59,6 +60,7 @@ namespace DRATEVEX.Updater.Test
         }
 
         [TestMethod]
+        [SupportedOSPlatform("linux")]
         public async Task FindsDownloadsAndStartsNewerVersion()
         {
             var updater = new Updater(baseUrl, Program("1.0.0.0"));
