@@ -39,6 +39,8 @@ namespace DRATEVEX.FirmwareDownloader.Test
         {
             socat.Kill();
             socat.WaitForExit();
+            File.Delete(PortA);
+            File.Delete(PortB);
         }
 
         [TestMethod]
