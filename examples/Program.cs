@@ -22,6 +22,7 @@ namespace DRATEVEX.Examples
                 case "mbus": return MBusExample.RunWired(rest);
                 case "oms": return MBusExample.RunWireless(rest);
                 case "sml": return SmlExample.Run(rest);
+                case "basemeter": return BaseMeterExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
                     return 1;

@@ -16,6 +16,7 @@ namespace DRATEVEX.Stubs
                 case "xmodem-receiver": return XModemReceiver.Run(rest);
                 case "ipt-master": return IptMaster.Run(rest);
                 case "h40-meter": return H40MeterStandIn.Run(rest);
+                case "lmn-meter": return LmnMeter.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> <args>");
                     return 1;
