@@ -91,7 +91,7 @@ namespace DRATEVEX.Ipt.Test
             var endPoint = new IPEndPoint(IPAddress.Loopback, master.Port);
             var client = NewClient();
             Assert.AreEqual(LoginResponseTag.WrongPassword, client.Login(endPoint, "a", "wrong"));
-            Assert.AreEqual(LoginResponseTag.UnknownAccount, client.ScrambledLogin(endPoint, "x", "pa"));
+            Assert.AreEqual(LoginResponseTag.UnknownAccount, NewClient().ScrambledLogin(endPoint, "x", "pa"));
             Assert.IsFalse(client.IsLinked);
 
             LogIn("a");
