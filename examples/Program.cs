@@ -24,7 +24,7 @@ namespace DRATEVEX.Examples
                 case "sml": return SmlExample.Run(rest);
                 case "basemeter": return BaseMeterExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: dotnet run --project examples -- <obis> <args>");
+                    Console.Error.WriteLine("usage: dotnet run --project examples -- <obis|sml|mbus|oms|ipt|dvh4013|firmware|update|json|basemeter> <args>");
                     return 1;
             }
         }
