@@ -441,7 +441,10 @@ namespace DRATEVEX.Metering.Ipt.Client
                 return;
             }
 
-            Send(outputEncoder.EncodeData(buffer, offset, count));
+            lock (socketLock)
+            {
+                Send(outputEncoder.EncodeData(buffer, offset, count));
+            }
         }
 
         private void Send(byte[] buffer)
@@ -537,7 +540,10 @@ namespace DRATEVEX.Metering.Ipt.Client
             }
 
             Logger.Debug("Sending: " + msg);
-            Send(outputEncoder.EncodeMessage(msg));
+            lock (socketLock)
+            {
+                Send(outputEncoder.EncodeMessage(msg));
+            }
         }
 
         private static byte[] InitScrambleKey()

@@ -11,14 +11,13 @@ namespace DRATEVEX.Metering.Ipt.Common
 
         public CommandTag Tag { get; set; }
         public byte SequenceNumber { get; set; }
-        public uint Length { get; set; }
 
         public static Header Read(MemoryStream data)
         {
             var reader = new BinaryReader(data);
             var header = new Header { Tag = (CommandTag)reader.ReadUInt16(), SequenceNumber = reader.ReadByte() };
             reader.ReadByte();
-            header.Length = reader.ReadUInt32();
+            reader.ReadUInt32();
             return header;
         }
     }
