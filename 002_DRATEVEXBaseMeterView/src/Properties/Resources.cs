@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Resources;
 
 namespace DRATEVEX.BaseMeter.View.Properties
@@ -10,10 +9,8 @@ namespace DRATEVEX.BaseMeter.View.Properties
     {
         public static ResourceManager ResourceManager { get; } = new ResourceManager("DRATEVEX.BaseMeter.View.Properties.Resources", typeof(Resources).Assembly);
 
-        public static CultureInfo Culture { get; set; }
+        public static string Label_On => ResourceManager.GetString(nameof(Label_On));
 
-        public static string Label_On => ResourceManager.GetString(nameof(Label_On), Culture);
-
-        public static string Label_Off => ResourceManager.GetString(nameof(Label_Off), Culture);
+        public static string Label_Off => ResourceManager.GetString(nameof(Label_Off));
     }
 }

@@ -11,6 +11,8 @@ namespace DRATEVEX.BaseMeter.View.Utils
     /// </summary>
     public class UdpDeviceLookup : IDisposable
     {
+        // The first commit does not tell what the module expects; this text is the one the stand-in
+        // (stubs/EthModR4StandIn.cs) answers.
         public static readonly byte[] SearchRequest = Encoding.ASCII.GetBytes("EthModR4 search");
 
         private readonly int port;

@@ -41,12 +41,6 @@ namespace WPFLocalizeExtension.Providers
 
     public class ProviderChangedEventArgs : EventArgs
     {
-        public ProviderChangedEventArgs(DependencyObject target)
-        {
-            Object = target;
-        }
-
-        public DependencyObject Object { get; }
     }
 
     public class ProviderErrorEventArgs : EventArgs
