@@ -42,7 +42,7 @@ namespace DRATEVEX.Metering.LMN.BaseMeter
         /// <summary>
         /// How long the meter may take to send each part of its answer.
         /// </summary>
-        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(2);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(2);
 
         /// <summary>
         /// Opens the HDLC link (SNRM, answered by UA).
@@ -190,7 +190,7 @@ namespace DRATEVEX.Metering.LMN.BaseMeter
 
             public override int Read(byte[] buffer, int offset, int count)
             {
-                using var cancel = new CancellationTokenSource(device.Timeout);
+                using var cancel = new CancellationTokenSource(Timeout);
                 try
                 {
                     // Off the caller's thread, so a UI thread waiting here cannot block the read.

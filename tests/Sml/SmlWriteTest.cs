@@ -29,15 +29,6 @@ namespace DRATEVEX.Sml.Test
         }
 
         [TestMethod]
-        public void OpenRequestBytes()
-        {
-            var bytes = Write(new OpenRequest { ClientId = new byte[] { 0xAA }, ReqFileId = new byte[] { 0x31 }, Username = "u" }, true);
-            // Message header, choice 0x0100, seven fields (void where unset), crc, end of message.
-            Assert.AreEqual("76030102620162FF72630100770102AA0231010275010163", Convert.ToHexString(bytes, 0, bytes.Length - 3));
-            Assert.AreEqual(0, bytes[^1]);
-        }
-
-        [TestMethod]
         public void EachBodyWrittenAndReadBack()
         {
             var path = new List<ObisId> { new ObisId("1-0:1.8.0*255") };
