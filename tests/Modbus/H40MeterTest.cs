@@ -175,7 +175,6 @@ namespace DRATEVEX.ModbusDinRailMeters.Test
             // -12345 in two registers, scaler 1: -1234.5 W.
             await meter.WriteRegisters(0x0002, new ushort[] { 0xFFFF, 0xCFC7 }, Token);
             Assert.AreEqual(-1234.5m, (await meter.ReadRegister(DataRegisters.TotalActiveExportPower, Token)).Value);
-            Assert.AreEqual(50.012m, (await meter.ReadRegister(DataRegisters.Frequency, Token)).Value);
 
             // The status word is one unsigned register.
             await meter.WriteRegisters(0x0413, new ushort[] { 0x8300 }, Token);

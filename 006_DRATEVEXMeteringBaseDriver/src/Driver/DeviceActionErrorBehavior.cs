@@ -5,7 +5,5 @@ namespace DRATEVEX.Metering.Base.Driver
     /// </summary>
     public enum DeviceActionErrorBehavior
     {
-        Abort,
-        Continue
     }
 }

@@ -1,7 +1,7 @@
 namespace DRATEVEX.Metering.Base.Driver
 {
     /// <summary>
-    /// A value for a parameter a driver defines.
+    /// A parameter of an action, as its driver defines it.
     /// </summary>
     public class DeviceParameter
     {
@@ -11,7 +11,5 @@ namespace DRATEVEX.Metering.Base.Driver
         }
 
         public string Key { get; set; }
-
-        public string Value { get; set; }
     }
 }

@@ -25,7 +25,7 @@ namespace DRATEVEX.Metering.Modbus.Device
         /// <summary>
         /// Milliseconds to wait for a complete answer.
         /// </summary>
-        public int ReadTimeout { get; set; } = 3000;
+        private const int ReadTimeout = 3000;
 
         public static ModbusSerialMaster CreateRtu(IMeterCommStreamAsync stream)
         {
