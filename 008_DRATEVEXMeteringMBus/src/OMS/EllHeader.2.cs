@@ -31,6 +31,113 @@ namespace DRATEVEX.Metering.MBus.OMS
     public partial class EllHeader
     {
         /// <summary>
+        /// CMD 1 Byte long
+        /// </summary>
+        public byte      Cmd { get; set; }
+        /// <summary>
+        /// CC 1 Byte long
+        /// </summary>
+        public byte      Cc  { get; set; }
+        /// <summary>
+        /// ACC 1 Byte long
+        /// </summary>
+        public byte      Acc { get; set; }
+        /// <summary>
+        /// <see cref="Pri"/>
+        /// </summary>
+        public byte      Pr  { get; set; }
+        /// <summary>
+        /// <see cref="Enc"/>
+        /// </summary>
+        public byte      Kr  { get; set; }
+        
+        /// <summary>
+        /// ICH_K
+        /// </summary>
+        public byte[]?    Key { get; set; }
+        /// <summary>
+        /// if flag&0x20 &gt; 0
+        /// </summary>
+        public byte?     Rsp { get; set; }
+        
+        /// <summary>
+        /// Initialisation Vector. <p></p>
+        /// (Info code) OK  for no backward frame
+        /// </summary>
+        public byte[]?    Iv  { get; set; }
+        /// <summary>
+        /// Because Cmd is the CI byte, these flags test bits of the CI itself. For example, CI 0x8E
+        /// has bit 0x02 set, so it takes the session-number path.
+        /// </summary>
+        public bool ContainsSessionNumber => (Cmd & 0x02) > 0;
+        public bool SyncronizationField => (Cmd & 0x04) > 0;
+        public bool ContainsResponseField => (Cmd & 0b000100000) > 0;
+        public bool IsMessageCounterPresent => (Cc & 0x10) > 0;
+        public bool      ContainsAccessibilityCounter => (Cc & 0x20) != 0;
+        /// <summary>
+        /// Priority 0 (low), 1 (high)
+        /// </summary>
+        public byte Pri => (byte) ((Cc & 0x08) >> 3);
+
+        /// <summary>
+        /// Tests the same bit as ContainsAccessibilityCounter.
+        /// </summary>
+        public bool HasPayloadCrc => (Cc & 0x20) > 0;
+        
+        /// <summary>
+        /// IV + Data
+        /// </summary>
+        public byte[]? EncryptedPayload { get; set; }
+        
+        /// <summary>
+        /// Reads 4 bytes little-endian starting at index 5, so Key must hold at least 9 bytes. The
+        /// 4-byte keys read for the session number and message counter are too short for this and
+        /// throw.
+        /// </summary>
+        public int SessionNumber => (int)BitshiftConversion(5, Key);
+
+        private static long BitshiftConversion(int initialPosition, IReadOnlyList<byte>? frame)
+        {
+            if(frame == null)
+                throw new ArgumentNullException(nameof(frame));
+
+            return
+                frame[initialPosition + 0] |
+                frame[initialPosition + 1] << 8 |
+                frame[initialPosition + 2] << 16 |
+                frame[initialPosition + 3] << 24;
+        }
+
+        private void ReadResponseField(MemoryStream stream)
+        {
+            Rsp = (byte) stream.ReadByte();
+        }
+
+        private void ReadMessageCounter(MemoryStream stream)
+        {
+            if(stream.Position == stream.Length)
+                return;
+
+            Key = new byte[4];
+            // ReSharper disable once UnusedVariable
+            var red = stream.Read(Key, 0, Key.Length);
+        }
+
+        private void ReadSessionsNumber(MemoryStream stream)
+        {
+            Key = new byte[4];
+            // ReSharper disable once UnusedVariable
+            var red = stream.Read(Key, 0, Key.Length);
+        }
+
+        private void ReadSourceAndDestinationWMbusLinkLayerAddresses(MemoryStream stream)
+        {
+            Key = new byte[8];
+            // ReSharper disable once UnusedVariable
+            var red = stream.Read(Key, 0, Key.Length);
+        }
+
+        /// <summary>
         /// A 16-byte buffer built from 12 IV bytes and 4 key bytes, to which a 6-byte server id is
         /// appended to form a 22-byte result.
         /// </summary>

@@ -180,7 +180,7 @@ namespace DRATEVEX.Metering.MBus.Devices.Relay.PadPuls
             tel[DenominatorOfPulseIncrement_pos] = denominatorOfPulseIncrement;
 
             // The two length bytes count everything except the 4-byte start block and the checksum
-            // and stop bytes. For this 35-byte template that gives 29. The second length byte must
+            // and stop bytes. For this 36-byte template that gives 30. The second length byte must
             // equal the first.
             tel[1] = (byte)(tel.Length - 6);
             tel[2] = tel[1];
