@@ -19,7 +19,8 @@ namespace DRATEVEX.FirmwareDownloader.Test
     [TestClass]
     public class FirmwareDownloaderTest
     {
-        private const string PortA = "/tmp/dratevex-fw-A", PortB = "/tmp/dratevex-fw-B";
+        // The process id keeps test runs of other checkouts on this machine off these links.
+        private static readonly string PortA = $"/tmp/dratevex-fw-{Environment.ProcessId}-A", PortB = $"/tmp/dratevex-fw-{Environment.ProcessId}-B";
         private Process socat;
 
         [TestInitialize]
