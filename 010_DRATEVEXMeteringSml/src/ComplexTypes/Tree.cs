@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DRATEVEX.Metering.Sml.Exceptions;
 using DRATEVEX.Metering.Sml.Streams;
 
 namespace DRATEVEX.Metering.Sml.ComplexTypes
@@ -16,16 +15,13 @@ namespace DRATEVEX.Metering.Sml.ComplexTypes
 
         public void Read(SmlTypeReader reader)
         {
-            var elems = reader.ReadSequenceLength();
-            if (elems == 0)
+            var tree = reader.ReadTree();
+            if (tree == null)
                 return;
 
-            if (elems != 3)
-                throw new UnexpectedSmlType("Invalid sequence length: expected SML_Tree");
-
-            NameAsBytes = reader.ReadOctetstring();
-            Value = reader.ReadProcParValue();
-            Childs = reader.ReadList<Tree>();
+            NameAsBytes = tree.NameAsBytes;
+            Value = tree.Value;
+            Childs = tree.Childs;
         }
 
         public void Write(SmlTypeWriter writer)
