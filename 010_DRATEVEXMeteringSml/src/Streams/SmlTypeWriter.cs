@@ -89,7 +89,7 @@ namespace DRATEVEX.Metering.Sml.Streams
                 WriteVoid();
                 return;
             }
-            WriteOctetstring(new[] { value.A, value.B, value.C, value.D, value.E, value.F });
+            WriteOctetstring(value.ToArray());
         }
 
         public void WriteTime(Time time)

@@ -16,7 +16,7 @@ namespace DRATEVEX.LMN.BaseMeter.Managing
             var ids = new List<ObisId>();
             for (int i = 0; data != null && i + 6 <= data.Length; i += 6)
             {
-                ids.Add(new ObisId(data[i], data[i + 1], data[i + 2], data[i + 3], data[i + 4], data[i + 5]));
+                ids.Add(new ObisId(data[i..(i + 6)]));
             }
             return ids;
         }
