@@ -11,7 +11,7 @@ namespace WPFLocalizeExtension.Extensions
     public class LocProxy : FrameworkElement
     {
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Register(
-            nameof(Source), typeof(object), typeof(LocProxy), new PropertyMetadata(null, OnSourceChanged));
+            nameof(Source), typeof(object), typeof(LocProxy), new PropertyMetadata(null));
 
         public static readonly DependencyProperty ResultProperty = DependencyProperty.Register(
             nameof(Result), typeof(string), typeof(LocProxy), new PropertyMetadata(null));
@@ -28,15 +28,10 @@ namespace WPFLocalizeExtension.Extensions
             set => SetValue(ResultProperty, value);
         }
 
-        private static void OnSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((LocProxy)d).Localize();
-        }
-
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
-            if (e.Property == LocalizeDictionary.ProviderProperty)
+            if (e.Property == SourceProperty || e.Property == LocalizeDictionary.ProviderProperty)
                 Localize();
         }
 
