@@ -46,7 +46,7 @@ namespace DRATEVEX.Metering.LMN.HDLC
 				}
 
 				var type = (HdlcFrameType)(value & ~PollFinalBit);
-				if (type == HdlcFrameType.IFrame || !Enum.IsDefined(type))
+				if (!Enum.IsDefined(type))
 				{
 					throw new InvalidDataException($"Unsupported HDLC control byte 0x{value:X2}");
 				}
