@@ -38,8 +38,7 @@ namespace DRATEVEX.Metering.Ipt.Common
         private readonly bool client;
         private byte[] input = new byte[0];
         private int inputPos;
-        private byte[] key;
-        private int keyIndex;
+        private readonly Scrambler scrambler = new Scrambler();
         private State state;
         private MemoryStream command;
         private uint commandLength;
@@ -54,17 +53,12 @@ namespace DRATEVEX.Metering.Ipt.Common
 
         public byte[] ScrambleKey
         {
-            set
-            {
-                key = value;
-                keyIndex = 0;
-            }
+            set => scrambler.Key = value;
         }
 
         public void Reset()
         {
-            key = null;
-            keyIndex = 0;
+            scrambler.Key = null;
             input = new byte[0];
             inputPos = 0;
             state = State.Login;
@@ -86,12 +80,7 @@ namespace DRATEVEX.Metering.Ipt.Common
         {
             while (inputPos < input.Length)
             {
-                var b = input[inputPos++];
-                if (key != null)
-                {
-                    b ^= key[keyIndex];
-                    keyIndex = (keyIndex + 1) % key.Length;
-                }
+                var b = scrambler.Next(input[inputPos++]);
 
                 switch (state)
                 {

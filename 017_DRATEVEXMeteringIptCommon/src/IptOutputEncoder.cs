@@ -12,8 +12,7 @@ namespace DRATEVEX.Metering.Ipt.Common
         public const byte Esc = 0x1B;
 
         private readonly object sync = new object();
-        private byte[] key;
-        private int keyIndex;
+        private readonly Scrambler scrambler = new Scrambler();
         private byte sequence;
 
         public byte[] ScrambleKey
@@ -22,8 +21,7 @@ namespace DRATEVEX.Metering.Ipt.Common
             {
                 lock (sync)
                 {
-                    key = value;
-                    keyIndex = 0;
+                    scrambler.Key = value;
                 }
             }
         }
@@ -32,8 +30,7 @@ namespace DRATEVEX.Metering.Ipt.Common
         {
             lock (sync)
             {
-                key = null;
-                keyIndex = 0;
+                scrambler.Key = null;
                 sequence = 0;
             }
         }
@@ -85,13 +82,9 @@ namespace DRATEVEX.Metering.Ipt.Common
 
         private byte[] Scramble(byte[] data)
         {
-            if (key != null)
+            for (var i = 0; i < data.Length; i++)
             {
-                for (var i = 0; i < data.Length; i++)
-                {
-                    data[i] ^= key[keyIndex];
-                    keyIndex = (keyIndex + 1) % key.Length;
-                }
+                data[i] = scrambler.Next(data[i]);
             }
             return data;
         }
