@@ -1,5 +1,3 @@
-using WPFLocalizeExtension.Engine;
-
 namespace DRATEVEX.BaseMeter.View.RegisterEditControls
 {
     /// <summary>
@@ -10,7 +8,7 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
     {
         public ComboItem(string labelKeyOrText, object value)
         {
-            Label = (string)LocalizeDictionary.Instance.GetLocalizedObject(labelKeyOrText, null, LocalizeDictionary.Instance.Culture);
+            Label = DialogWindow.Localize(labelKeyOrText);
             Value = value;
         }
 

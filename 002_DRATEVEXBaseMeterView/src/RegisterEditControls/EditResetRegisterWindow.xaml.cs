@@ -1,5 +1,3 @@
-using WPFLocalizeExtension.Engine;
-
 namespace DRATEVEX.BaseMeter.View.RegisterEditControls
 {
     /// <summary>
@@ -9,7 +7,7 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
     {
         public EditResetRegisterWindow(string messageKey)
         {
-            Message = (string)LocalizeDictionary.Instance.GetLocalizedObject(messageKey, null, LocalizeDictionary.Instance.Culture);
+            Message = Localize(messageKey);
             DataContext = this;
             InitializeComponent();
         }

@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using System.Windows;
-using WPFLocalizeExtension.Engine;
 
 namespace DRATEVEX.BaseMeter.View.RegisterEditControls
 {
@@ -44,7 +43,5 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
         public bool IsValid => input != null && Regex.IsMatch(input, pattern);
 
         public Visibility ErrorVisibility => IsValid ? Visibility.Collapsed : Visibility.Visible;
-
-        private static string Localize(string key) => (string)LocalizeDictionary.Instance.GetLocalizedObject(key, null, LocalizeDictionary.Instance.Culture);
     }
 }
