@@ -14,7 +14,9 @@ namespace DRATEVEX.Metering.MBus
         {
             this.controlField = controlField;
             this.addressField = addressField;
-            rawData = new byte[] { 0x10, controlField, addressField, (byte)(controlField + addressField), 0x16 };
+            var frame = new List<byte>();
+            SerializeShortFrame(frame);
+            rawData = frame.ToArray();
 
             TelegramFormat = TelegramFormat.ShortFrame;
         }
