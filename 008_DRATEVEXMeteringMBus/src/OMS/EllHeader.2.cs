@@ -90,9 +90,7 @@ namespace DRATEVEX.Metering.MBus.OMS
         public byte[]? EncryptedPayload { get; set; }
         
         /// <summary>
-        /// Reads 4 bytes little-endian starting at index 5, so Key must hold at least 9 bytes. The
-        /// 4-byte keys read for the session number and message counter are too short for this and
-        /// throw.
+        /// Reads 4 bytes little-endian starting at index 5, so Key must hold at least 9 bytes.
         /// </summary>
         public int SessionNumber => (int)BitshiftConversion(5, Key);
 
@@ -106,35 +104,6 @@ namespace DRATEVEX.Metering.MBus.OMS
                 frame[initialPosition + 1] << 8 |
                 frame[initialPosition + 2] << 16 |
                 frame[initialPosition + 3] << 24;
-        }
-
-        private void ReadResponseField(MemoryStream stream)
-        {
-            Rsp = (byte) stream.ReadByte();
-        }
-
-        private void ReadMessageCounter(MemoryStream stream)
-        {
-            if(stream.Position == stream.Length)
-                return;
-
-            Key = new byte[4];
-            // ReSharper disable once UnusedVariable
-            var red = stream.Read(Key, 0, Key.Length);
-        }
-
-        private void ReadSessionsNumber(MemoryStream stream)
-        {
-            Key = new byte[4];
-            // ReSharper disable once UnusedVariable
-            var red = stream.Read(Key, 0, Key.Length);
-        }
-
-        private void ReadSourceAndDestinationWMbusLinkLayerAddresses(MemoryStream stream)
-        {
-            Key = new byte[8];
-            // ReSharper disable once UnusedVariable
-            var red = stream.Read(Key, 0, Key.Length);
         }
 
         /// <summary>
