@@ -55,8 +55,7 @@ namespace DRATEVEX.ModbusDinRailMeters
 
             if (rawData.Count == registerCount)       // data is complete and no ErrorCode in data
             {
-                // None slots got no sub-request, so they have no record to match.
-                foreach (RegisterDefinition register in registers.Where(r => r.Register != DataRegisters.None))
+                foreach (RegisterDefinition register in registers)
                 {
                     if (rawData.Count > 0)
                     {
@@ -149,9 +148,9 @@ namespace DRATEVEX.ModbusDinRailMeters
 
         private async Task<List<ResultValue>> ReadLoadProfile(int fileNumber, List<RegisterDefinition> registers, CancellationToken token)
         {
-            // Definitions with Register value 0 get no sub-request, so the response holds fewer
-            // records than the list has entries.
-            byte[] request = CreateRequest(fileNumber, registers.Count(i => i.Register != 0));
+            // Definitions with Register value 0 get no sub-request and so no record to match.
+            registers = registers.Where(i => i.Register != 0).ToList();
+            byte[] request = CreateRequest(fileNumber, registers.Count);
 
             var readFileRequest = new ReadFileRequest(slaveId, request);
             ReadFileResponse response = await master.ExecuteCustomMessage<ReadFileResponse>(readFileRequest, token);
