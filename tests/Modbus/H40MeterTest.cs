@@ -201,8 +201,7 @@ namespace DRATEVEX.ModbusDinRailMeters.Test
                 Task noisyLine = Task.Run(async () =>
                 {
                     byte[] request = new byte[8];
-                    for (int n = 0; n < request.Length;)
-                        n += await line.ReadAsync(request, n, request.Length - n, Token);
+                    await line.ReadExactlyAsync(request, Token);
                     byte[] answer = new H40MeterStandIn(Slave).Answer(request);
                     answer[4] ^= 0x01;
                     await line.WriteAsync(answer, 0, answer.Length, Token);
