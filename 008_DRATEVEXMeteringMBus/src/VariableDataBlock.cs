@@ -243,7 +243,7 @@ namespace DRATEVEX.Metering.MBus
                 case TypeLength.Integer24:
                     return (data[2] << 16) | (data[1] << 8) | (data[0]);
                 case TypeLength.Integer32:
-                    return ((long)data[3] << 24) | (data[2] << 16) | (data[1] << 8) | (data[0]);
+                    return (uint)((data[3] << 24) | (data[2] << 16) | (data[1] << 8) | (data[0]));
                 case TypeLength.Integer48:
                     if (data.Length == 6)
                     {
