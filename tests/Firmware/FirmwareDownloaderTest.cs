@@ -1,10 +1,10 @@
 using DRATEVEX.FirmwareDownloader;
 using DRATEVEX.Metering.Base;
 using DRATEVEX.Stubs;
+using DRATEVEX.Test;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -19,40 +19,29 @@ namespace DRATEVEX.FirmwareDownloader.Test
     [TestClass]
     public class FirmwareDownloaderTest
     {
-        // The process id keeps test runs of other checkouts on this machine off these links.
-        private static readonly string PortA = $"/tmp/dratevex-fw-{Environment.ProcessId}-A", PortB = $"/tmp/dratevex-fw-{Environment.ProcessId}-B";
-        private Process socat;
+        private PtyPair pty;
 
         [TestInitialize]
         public void StartPtyPair()
         {
-            File.Delete(PortA);
-            File.Delete(PortB);
-            socat = Process.Start("socat", $"pty,raw,echo=0,link={PortA} pty,raw,echo=0,link={PortB}");
-            for (int i = 0; i < 100 && !(File.Exists(PortA) && File.Exists(PortB)); i++)
-            {
-                Thread.Sleep(20);
-            }
+            pty = new PtyPair("fw");
         }
 
         [TestCleanup]
         public void StopPtyPair()
         {
-            socat.Kill();
-            socat.WaitForExit();
-            File.Delete(PortA);
-            File.Delete(PortB);
+            pty.Dispose();
         }
 
         [TestMethod]
         public async Task DownloadsMultiBlockImageRetryingNak()
         {
             var image = Enumerable.Range(0, 2500).Select(i => (byte)(i * 7)).ToArray();
-            using var device = new SerialMeterCommStreamAsync(new SerialPort(PortB));
+            using var device = new SerialMeterCommStreamAsync(new SerialPort(pty.B));
             var received = new XModemReceiver(device) { Naks = 1 }.Receive(CancellationToken.None);
             var blocks = new List<int>();
 
-            bool success = await FirmwareDownloader.Download(new SerialPort(PortA), image, (s, e) => blocks.Add(e.CurrentBlock));
+            bool success = await FirmwareDownloader.Download(new SerialPort(pty.A), image, (s, e) => blocks.Add(e.CurrentBlock));
 
             Assert.IsTrue(success);
             var data = await received;
@@ -66,10 +55,10 @@ namespace DRATEVEX.FirmwareDownloader.Test
         [TestMethod]
         public async Task FiveNaksAbort()
         {
-            using var device = new SerialMeterCommStreamAsync(new SerialPort(PortB));
+            using var device = new SerialMeterCommStreamAsync(new SerialPort(pty.B));
             using var stop = new CancellationTokenSource();
             var received = new XModemReceiver(device) { Naks = 5 }.Receive(stop.Token);
-            using var stream = new SerialMeterCommStreamAsync(new SerialPort(PortA));
+            using var stream = new SerialMeterCommStreamAsync(new SerialPort(pty.A));
 
             var (success, exc) = await new XModemTransfer().Send(stream, new byte[3000], CancellationToken.None);
 
@@ -82,7 +71,7 @@ namespace DRATEVEX.FirmwareDownloader.Test
         [TestMethod]
         public async Task NoHelloTimesOut()
         {
-            using var stream = new SerialMeterCommStreamAsync(new SerialPort(PortA));
+            using var stream = new SerialMeterCommStreamAsync(new SerialPort(pty.A));
             var transfer = new XModemTransfer { WaitForHelloTimeout = TimeSpan.FromMilliseconds(300) };
 
             var (success, exc) = await transfer.Send(stream, new byte[10], CancellationToken.None);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -13,6 +12,7 @@ using DRATEVEX.Metering.LMN.BaseMeter.Utils;
 using DRATEVEX.Metering.LMN.HDLC;
 using DRATEVEX.Metering.Obis;
 using DRATEVEX.Stubs;
+using DRATEVEX.Test;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace DRATEVEX.LMN.Test
@@ -23,39 +23,29 @@ namespace DRATEVEX.LMN.Test
     [TestClass]
     public class BaseMeterDeviceTest
     {
-        private const string DevicePort = "/tmp/lmn-test-A";
-        private const string MeterPort = "/tmp/lmn-test-B";
-        private static Process socat;
+        private static PtyPair pty;
         private static BaseMeterDevice device;
         private static Stream meterStream;
 
         [ClassInitialize]
         public static void Start(TestContext context)
         {
-            // Links left by an earlier run would pass for the new ones before socat makes them.
-            File.Delete(DevicePort);
-            File.Delete(MeterPort);
-            socat = Process.Start("socat", $"pty,raw,echo=0,link={DevicePort} pty,raw,echo=0,link={MeterPort}");
-            for (int i = 0; i < 50 && !(File.Exists(DevicePort) && File.Exists(MeterPort)); i++)
-                Thread.Sleep(100);
+            pty = new PtyPair("lmn");
             var meter = new LmnMeter(Path.Combine(AppContext.BaseDirectory, "lmn-meter.txt"));
-            meterStream = new SerialMeterCommStreamAsync(new SerialPort(MeterPort, 921600));
+            meterStream = new SerialMeterCommStreamAsync(new SerialPort(pty.B, 921600));
             new Thread(() =>
             {
                 try { meter.Serve(meterStream); } catch (Exception) { }
             }) { IsBackground = true }.Start();
-            device = new BaseMeterDevice(new SerialMeterCommStreamAsync(new SerialPort(DevicePort, 921600)));
+            device = new BaseMeterDevice(new SerialMeterCommStreamAsync(new SerialPort(pty.A, 921600)));
         }
 
         [ClassCleanup]
         public static void Stop()
         {
             device?.Dispose();
-            socat?.Kill();
-            socat?.WaitForExit();
+            pty?.Dispose();
             meterStream?.Dispose();
-            File.Delete(DevicePort);
-            File.Delete(MeterPort);
         }
 
         [TestMethod]

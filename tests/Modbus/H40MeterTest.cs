@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -12,6 +11,7 @@ using DRATEVEX.Metering.Modbus.Device;
 using DRATEVEX.ModbusDinRailMeters.Driver.Dvh4013;
 using DRATEVEX.ModbusDinRailMeters.Utils;
 using DRATEVEX.Stubs;
+using DRATEVEX.Test;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace DRATEVEX.ModbusDinRailMeters.Test
@@ -25,30 +25,20 @@ namespace DRATEVEX.ModbusDinRailMeters.Test
         private const byte Slave = 11;
         private const string Ident = "1DVH0A";
 
-        private static Process socat;
+        private static PtyPair pty;
         private static CancellationTokenSource serving;
         private static SerialMeterCommStreamAsync stream;
         private static H40Meter meter;
 
         private static CancellationToken Token => new CancellationTokenSource(10000).Token;
 
-        private static Process PtyPair(string name)
-        {
-            File.Delete("/tmp/" + name + "-A");
-            File.Delete("/tmp/" + name + "-B");
-            Process pair = Process.Start("socat", $"pty,raw,echo=0,link=/tmp/{name}-A pty,raw,echo=0,link=/tmp/{name}-B");
-            while (!File.Exists("/tmp/" + name + "-A") || !File.Exists("/tmp/" + name + "-B"))
-                Thread.Sleep(10);
-            return pair;
-        }
-
         [ClassInitialize]
         public static void Start(TestContext context)
         {
-            socat = PtyPair("h40test");
+            pty = new PtyPair("h40");
             serving = new CancellationTokenSource();
-            _ = new H40MeterStandIn(Slave).Serve(new SerialMeterCommStreamAsync(new SerialPort("/tmp/h40test-B")), serving.Token);
-            stream = new SerialMeterCommStreamAsync(new SerialPort("/tmp/h40test-A"));
+            _ = new H40MeterStandIn(Slave).Serve(new SerialMeterCommStreamAsync(new SerialPort(pty.B)), serving.Token);
+            stream = new SerialMeterCommStreamAsync(new SerialPort(pty.A));
             meter = new H40Meter(stream, Slave);
         }
 
@@ -57,8 +47,7 @@ namespace DRATEVEX.ModbusDinRailMeters.Test
         {
             serving.Cancel();
             stream.Dispose();
-            socat.Kill();
-            socat.WaitForExit();
+            pty.Dispose();
         }
 
         [TestMethod]
@@ -192,11 +181,11 @@ namespace DRATEVEX.ModbusDinRailMeters.Test
         [TestMethod]
         public async Task BadCrc()
         {
-            Process pair = PtyPair("h40crc");
+            var pair = new PtyPair("h40crc");
             try
             {
-                using var line = new SerialMeterCommStreamAsync(new SerialPort("/tmp/h40crc-B"));
-                using var client = new SerialMeterCommStreamAsync(new SerialPort("/tmp/h40crc-A"));
+                using var line = new SerialMeterCommStreamAsync(new SerialPort(pair.B));
+                using var client = new SerialMeterCommStreamAsync(new SerialPort(pair.A));
                 // The stand-in's answer, one bit flipped on the way.
                 Task noisyLine = Task.Run(async () =>
                 {
@@ -212,8 +201,7 @@ namespace DRATEVEX.ModbusDinRailMeters.Test
             }
             finally
             {
-                pair.Kill();
-                pair.WaitForExit();
+                pair.Dispose();
             }
         }
 
