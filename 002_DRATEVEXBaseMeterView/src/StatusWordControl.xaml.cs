@@ -28,6 +28,7 @@ namespace DRATEVEX.BaseMeter.View
         // The value must not be null here. Each register assigned gets a subscription so its
         // changes refresh the indicators.
         this.value.PropertyChanged += ValueOnPropertyChanged;
+        OnPropertyChanged(null);
       }
     }
 

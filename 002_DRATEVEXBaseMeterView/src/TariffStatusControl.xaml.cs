@@ -33,6 +33,7 @@ namespace DRATEVEX.BaseMeter.View
       this.tariffConfigurationRegister = tariffConfigurationRegister;
       this.tariffSetRegister.PropertyChanged += TariffSetRegisterOnPropertyChanged;
       this.tariffConfigurationRegister.PropertyChanged += TariffConfigurationRegisterOnPropertyChanged;
+      OnPropertyChanged(null);
     }
 
     public bool TariffSet
