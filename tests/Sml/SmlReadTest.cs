@@ -99,6 +99,9 @@ namespace DRATEVEX.Sml.Test
             m = new Message();
             m.Read(new TrickleStream(bytes.Skip(232 + 8).ToArray()));
             Assert.AreEqual("00000000000000000000", Convert.ToHexString(m.OpenResponse.ServerId));
+
+            // An unframed source read one byte at a time: the byte the header check took is not lost.
+            Assert.AreEqual(3, ReadAll(new TrickleStream(bytes.Skip(8).Take(232 - 20).ToArray())).Length);
         }
 
         [TestMethod]

@@ -104,8 +104,9 @@ namespace DRATEVEX.Metering.Sml.Streams
                     }
                     return true;
                 }
-                // In unframed mode this needs a source that supports Position and Length.
-                return stream.Position == stream.Length;
+                // In unframed mode this needs a source that supports Position and Length; bytes
+                // still buffered by the header check are not the end.
+                return escapeBufferPos >= escapeBufferCount && stream.Position == stream.Length;
             }
         }
 
@@ -185,9 +186,9 @@ namespace DRATEVEX.Metering.Sml.Streams
 
         private int ReadNextByte()
         {
-            // Only a complete four-byte block is handed out, so in framed mode a trailing partial
-            // block is never returned.
-            if (escapeBufferCount != LENGTH_OF_BUFFER)
+            // In framed mode only a complete four-byte block is handed out, so a trailing partial
+            // block is never returned; without a frame, the bytes of a short header check are.
+            if (HasTransportFrame && escapeBufferCount != LENGTH_OF_BUFFER)
             {
                 return -1;
             }
