@@ -203,6 +203,7 @@ namespace DRATEVEX.Metering.MBus
                 // direction offsets depend on it.
                 TelegramFormat = CheckTelegramFormat(data);
 
+                CrcError = false;
                 variableDataBlocks.Clear();
 
                 switch (TelegramFormat)
@@ -461,12 +462,12 @@ namespace DRATEVEX.Metering.MBus
 
             // The fixed header always starts at byte 7, after the four start bytes and C, A and
             // CI.
-            var fdhbytes = fixedDataHeader.Parse(rawData, 7);
+            var fdhbytes = fixedDataHeader.Parse(rawData, offset + 7);
             int pos = fdhbytes + 7;
 
-            controlField = rawData[4];
-            addressField = rawData[5];
-            controlInfoField = rawData[6];
+            controlField = rawData[offset + 4];
+            addressField = rawData[offset + 5];
+            controlInfoField = rawData[offset + 6];
 
             int packetLength = rawData[offset + 1] + 6;
 

@@ -209,17 +209,26 @@ namespace DRATEVEX.Metering.MBus
 
             switch (this.dataInfoField.TypeLength)
             {
+                case TypeLength.VariableLength when this.variableLengthType == VariableLengthType.BinaryNumber:
+                    long binary = 0;
+                    for (int i = data.Length - 1; i >= 0; i--)
+                    {
+                        binary = (binary << 8) | data[i];
+                    }
+                    return binary;
+
                 case TypeLength.Bcd2Digit:
                 case TypeLength.Bcd4Digit:
                 case TypeLength.Bcd6Digit:
                 case TypeLength.Bcd8Digit:
                 case TypeLength.Bcd12Digit:
+                case TypeLength.VariableLength:
 
                     // Bcd to dec
                     byte[] dataCopy = new byte[data.Length];
                     Array.Copy(data, dataCopy, data.Length);
 
-                    bool negative = false;
+                    bool negative = this.variableLengthType == VariableLengthType.NegativBcd;
                     if ((dataCopy[dataCopy.Length-1] & 0xF0) == 0xF0)
                     {
                         negative = true;

@@ -46,6 +46,24 @@ namespace DRATEVEX.MBus.Test
         }
 
         [TestMethod]
+        public void SetDataTakesEachFrameAsItIs()
+        {
+            // A telegram that saw a bad checksum parses the next good frame in full.
+            var telegram = new MBusTelegram();
+            var badChecksum = Hex(AnnexN22);
+            badChecksum[^2] ^= 1;
+            Assert.IsFalse(telegram.SetData(badChecksum));
+            Assert.IsTrue(telegram.SetData(Hex(AnnexN22)));
+            Assert.IsFalse(telegram.CrcError);
+            Assert.AreEqual(3, telegram.VariableDataBlocks.Count);
+
+            // Two long frames in one buffer: the second frame's header is read from the second frame.
+            Assert.IsTrue(telegram.SetData(Hex(AnnexN22 + PadPuls2)));
+            Assert.AreEqual(11216301u, telegram.IdentNumber);
+            Assert.AreEqual(8, telegram.VariableDataBlocks.Count);
+        }
+
+        [TestMethod]
         public void SerializeShortFrame()
         {
             var output = new List<byte>();
@@ -153,6 +171,14 @@ namespace DRATEVEX.MBus.Test
             var block = Block("046DFFFFFFFF");
             Assert.AreEqual(0xFFFFFFFFL, block.GetDataAsLong());
             Assert.IsNull(block.GetDataAsDateTime());
+        }
+
+        [TestMethod]
+        public void VariableLengthNumbers()
+        {
+            Assert.AreEqual(123456L, Block("0D13C3563412").GetDataAsLong());
+            Assert.AreEqual(-123456L, Block("0D13D3563412").GetDataAsLong());
+            Assert.AreEqual(0x123456L, Block("0D13E3563412").GetDataAsLong());
         }
 
         [TestMethod]
