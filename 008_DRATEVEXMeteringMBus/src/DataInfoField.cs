@@ -103,6 +103,7 @@ namespace DRATEVEX.Metering.MBus
           functionField = (FunctionField)(input[start] & 0x30);
 
           storageNumber = ((uint)(input[start] & 0x40)) >> 6;
+          tariff = 0;
           deviceUnit = 0;
           int paramSize = 1; 
 
@@ -120,8 +121,6 @@ namespace DRATEVEX.Metering.MBus
                   storageNumber |= ((uint)(input[start + paramSize] & 0x0f)) << shift;
                   shift += 4;
 
-                  // Tariff is not cleared before the loop, so bits from an earlier parse of this
-                  // instance stay in it.
                   tariff |= (((uint)(input[start + paramSize] & 0x30)) >> 4) << tarifShift;
                   tarifShift += 2;
 

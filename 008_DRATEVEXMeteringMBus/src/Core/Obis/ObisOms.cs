@@ -190,7 +190,7 @@ namespace DRATEVEX.Metering.MBus.Core.Obis
         /// <summary>
         /// A.4.5.3.2.3 Active energy import (Wh, kWh, MWh)
         /// </summary>
-        public static readonly ObisId ActiveEnergyImportRecentValue = 0x01_00_01_08_00_FF;
+        public static readonly ObisId ActiveEnergyImportRecentValue = 0x01_00_01_08_00_65;
 
         /// <summary>
         /// A.4.5.4.2.1 Active energy export (Wh, kWh, MWh)
