@@ -7,8 +7,6 @@ namespace DRATEVEX.Metering.MBus.Core.Obis
     /// on an implicit conversion from an integer. Four-byte literals such as 0x60_01_09_FF carry
     /// fewer groups than six-byte ones such as 0x01_00_00_09_01_FF, so the same code can come out
     /// differently depending on how ObisId fills the missing leading groups.
-    /// ActiveEnergyImportCurrentValue and ActiveEnergyImportRecentValue share one literal, so the
-    /// two cannot be told apart by value.
     /// </summary>
     public struct ObisOms
     {
