@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using DRATEVEX.Metering.MBus;
 using DRATEVEX.Metering.MBus.OMS;
@@ -101,6 +102,15 @@ namespace DRATEVEX.MBus.Test
             Assert.AreEqual(EncryptionMode.En13757, telegram.EncryptionMode);
             Assert.IsTrue(telegram.Decrypt(Hex("28F64A24988064A079AA2C807D6102AE")));
             Assert.AreEqual(6408L, telegram.VariableDataBlocks.First(b => b.ValueInfoField.GetAsUInt() == 0x13).GetDataAsLong());
+        }
+
+        [TestMethod]
+        public void EllSessionNumber()
+        {
+            // The ELL II of the Multical 21 telegram: CC, ACC, SN (little-endian), then the encrypted part.
+            var ell = new EllHeader();
+            ell.Read(0x8D, new MemoryStream(Hex("2091D37CAC21E1D6")));
+            Assert.AreEqual(0x21AC7CD3, ell.SessionNumber);
         }
 
         [TestMethod]

@@ -90,9 +90,9 @@ namespace DRATEVEX.Metering.MBus.OMS
         public byte[]? EncryptedPayload { get; set; }
         
         /// <summary>
-        /// Reads 4 bytes little-endian starting at index 5, so Key must hold at least 9 bytes.
+        /// The 4-byte session number field (SN) as Read takes it; 0 for the ELL variants without one.
         /// </summary>
-        public int SessionNumber => (int)BitshiftConversion(5, Key);
+        public int SessionNumber => (int)SN;
 
         private static long BitshiftConversion(int initialPosition, IReadOnlyList<byte>? frame)
         {
