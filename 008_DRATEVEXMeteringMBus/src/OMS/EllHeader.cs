@@ -143,7 +143,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                 0, 0, 0
             };
 
-            var aes = new RijndaelManaged();
+            using var aes = new RijndaelManaged();
             aes.Mode = CipherMode.ECB;
             aes.Padding = PaddingMode.None;
             aes.KeySize = 128;

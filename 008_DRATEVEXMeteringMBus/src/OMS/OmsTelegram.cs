@@ -306,10 +306,9 @@ namespace DRATEVEX.Metering.MBus.OMS
             if(payload.Count == 0)
                 return false;
 
-            // A first byte other than 0x2F is taken as a failed decryption but still returns true,
-            // with no blocks parsed.
+            // A first byte other than 0x2F is taken as a failed decryption, with no blocks parsed.
             if(payload[0] != 0x2f)
-                return true;
+                return false;
 
             ParseApplicationData(payload, 2);
 
@@ -374,7 +373,7 @@ namespace DRATEVEX.Metering.MBus.OMS
             {
                 try
                 {
-                    RijndaelManaged rijndaelManaged = new RijndaelManaged();
+                    using RijndaelManaged rijndaelManaged = new RijndaelManaged();
                     rijndaelManaged.Mode         = CipherMode.CBC;
                     rijndaelManaged.Padding      = PaddingMode.None;
                     rijndaelManaged.KeySize      = 128;
