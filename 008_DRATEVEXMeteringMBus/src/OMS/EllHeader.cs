@@ -143,7 +143,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                 0, 0, 0
             };
 
-            using var aes = new RijndaelManaged();
+            var aes = new RijndaelManaged();
             aes.Mode = CipherMode.ECB;
             aes.Padding = PaddingMode.None;
             aes.KeySize = 128;

@@ -373,7 +373,7 @@ namespace DRATEVEX.Metering.MBus.OMS
             {
                 try
                 {
-                    using RijndaelManaged rijndaelManaged = new RijndaelManaged();
+                    RijndaelManaged rijndaelManaged = new RijndaelManaged();
                     rijndaelManaged.Mode         = CipherMode.CBC;
                     rijndaelManaged.Padding      = PaddingMode.None;
                     rijndaelManaged.KeySize      = 128;
