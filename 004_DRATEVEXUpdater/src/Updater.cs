@@ -80,7 +80,7 @@ namespace DRATEVEX.Updater
 			}
 
 			name = assembly?.GetName().Name ?? defName;
-			currentVersion = assembly?.GetName().Version;
+			currentVersion = assembly?.GetName().Version ?? new Version(0, 0, 0);
 		}
 
 
@@ -131,6 +131,7 @@ namespace DRATEVEX.Updater
 			catch (Exception)
 			{
 				LastUpdateInfo = null;
+				return false;
 			}
 			State = UpdaterState.UpdateIsAvailable;
 			return false;

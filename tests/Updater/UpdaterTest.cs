@@ -119,6 +119,17 @@ namespace DRATEVEX.Updater.Test
         }
 
         [TestMethod]
+        public async Task NoAssemblyOffersServerVersion()
+        {
+            var updater = new Updater(baseUrl, null, "DRATEVEX.Examples");
+
+            await updater.SearchUpdates();
+
+            Assert.AreEqual(UpdaterState.UpdateIsAvailable, updater.State);
+            Assert.AreEqual("1.1.0", updater.AvailableVersion);
+        }
+
+        [TestMethod]
         public async Task AbsentServerGivesNoInformation()
         {
             var updater = new Updater($"http://127.0.0.1:{FreePort()}", Program("1.0.0.0"));
