@@ -38,6 +38,15 @@ namespace DRATEVEX.Converters.Test
         }
 
         [TestMethod]
+        public void ReadsTimeWindowItself()
+        {
+            var window = JsonConvert.DeserializeObject<TimeWindow>("{\"StartDelay\":10,\"WindowSize\":60}", new TimeWindowJsonConverter());
+
+            Assert.AreEqual(10u, window.StartDelay);
+            Assert.AreEqual(60u, window.WindowSize);
+        }
+
+        [TestMethod]
         public void ReadsHexAndBase64()
         {
             CollectionAssert.AreEqual(new byte[] { 1, 2, 3, 0xFF }, JsonConvert.DeserializeObject<Settings>("{\"Key\":\"010203ff\"}").Key);

@@ -26,9 +26,9 @@ namespace DRATEVEX.Converters.JsonConverters
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // Only a class whose direct base type is named TimeWindow gets built here; any other
-            // requested type reads as null.
-            if (objectType.IsClass && objectType.BaseType.Name == nameof(DRATEVEX.Pc_Utils.TimeWindow))
+            // Only TimeWindow or a class derived from it gets built here; any other requested type
+            // reads as null.
+            if (objectType.IsClass && typeof(DRATEVEX.Pc_Utils.TimeWindow).IsAssignableFrom(objectType))
             {
                 object tmp = Activator.CreateInstance(objectType);
                 if (tmp is DRATEVEX.Pc_Utils.TimeWindow timeWindow)
