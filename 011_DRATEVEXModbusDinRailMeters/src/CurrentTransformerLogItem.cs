@@ -97,9 +97,7 @@ namespace DRATEVEX.ModbusDinRailMeters
 
         public override string ToString()
         {
-            // Both energy totals are labelled A+ here, although the second value is the export
-            // total.
-            return String.Format("{0}, {1}, A+: {2:F3} kWh, A+: {3:F3} kWh, {4}/{5}, {6}/{7}",
+            return String.Format("{0}, {1}, A+: {2:F3} kWh, A-: {3:F3} kWh, {4}/{5}, {6}/{7}",
                 SecondIndex,
                 Timestamp,
                 TotalImport,

@@ -145,9 +145,22 @@ namespace DRATEVEX.ModbusDinRailMeters.Test
                         Assert.IsNotNull((await driver.ReadDateTime(action, Token)).DeviceTime);
                         break;
                     case DeviceActionType.WriteDateTime:
-                        await driver.WriteDateTime(action, Token);
-                        DateTime written = (await driver.ReadDateTime(action, Token)).DeviceTime.Time;
-                        Assert.IsTrue(Math.Abs((written - DateTime.Now).TotalSeconds) < 3, written.ToString());
+                        // On a host two hours ahead of UTC, set and read back: the meter keeps UTC, as the
+                        // system time it is compared with.
+                        string zone = Environment.GetEnvironmentVariable("TZ");
+                        Environment.SetEnvironmentVariable("TZ", "Etc/GMT-2");
+                        TimeZoneInfo.ClearCachedData();
+                        try
+                        {
+                            await driver.WriteDateTime(action, Token);
+                            ReadDateTimeResult read = await driver.ReadDateTime(action, Token);
+                            Assert.AreEqual(0, (read.DeviceTime.Time - read.SystemTime).TotalSeconds, 3);
+                        }
+                        finally
+                        {
+                            Environment.SetEnvironmentVariable("TZ", zone);
+                            TimeZoneInfo.ClearCachedData();
+                        }
                         break;
                     default:
                         Assert.Fail("Action not run: " + action.Type);

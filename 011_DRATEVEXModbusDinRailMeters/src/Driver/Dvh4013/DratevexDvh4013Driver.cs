@@ -89,7 +89,7 @@ namespace DRATEVEX.ModbusDinRailMeters.Driver.Dvh4013
 
 	    public async Task WriteDateTime(DeviceAction action, CancellationToken token)
 	    {
-			await communication.WriteClock(DateTime.Now, token);
+			await communication.WriteClock(DateTime.UtcNow, token);
 	    }
 
         /// <summary>
