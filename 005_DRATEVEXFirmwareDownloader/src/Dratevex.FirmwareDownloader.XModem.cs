@@ -97,8 +97,8 @@ namespace DRATEVEX.FirmwareDownloader
         /// </summary>
         private async Task<byte> ReceiveByte(TimeSpan timeout, CancellationToken token)
         {
-            var timeCts = new CancellationTokenSource(timeout);
-            var completeCts = CancellationTokenSource.CreateLinkedTokenSource(timeCts.Token, token);
+            using var timeCts = new CancellationTokenSource(timeout);
+            using var completeCts = CancellationTokenSource.CreateLinkedTokenSource(timeCts.Token, token);
             byte[] buffer = new Byte[1];
             try
             {
