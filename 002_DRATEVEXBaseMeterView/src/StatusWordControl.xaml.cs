@@ -24,9 +24,11 @@ namespace DRATEVEX.BaseMeter.View
       get { return value; }
       set
       {
+        if (this.value != null)
+          this.value.PropertyChanged -= ValueOnPropertyChanged;
         this.value = value;
-        // The value must not be null here. Each register assigned gets a subscription so its
-        // changes refresh the indicators.
+        // The value must not be null here. The register assigned gets a subscription so its
+        // changes refresh the indicators; the one it replaces loses its own.
         this.value.PropertyChanged += ValueOnPropertyChanged;
         OnPropertyChanged(null);
       }

@@ -25,10 +25,15 @@ namespace DRATEVEX.BaseMeter.View
 
     /// <summary>
     /// Both registers must be non-null. The properties below depend on both, so either one changing
-    /// refreshes them all.
+    /// refreshes them all; registers set before are let go.
     /// </summary>
     public void SetSourceRegisters(RegisterValue tariffSetRegister, RegisterValue tariffConfigurationRegister)
     {
+      if (this.tariffSetRegister != null)
+      {
+        this.tariffSetRegister.PropertyChanged -= TariffSetRegisterOnPropertyChanged;
+        this.tariffConfigurationRegister.PropertyChanged -= TariffConfigurationRegisterOnPropertyChanged;
+      }
       this.tariffSetRegister = tariffSetRegister;
       this.tariffConfigurationRegister = tariffConfigurationRegister;
       this.tariffSetRegister.PropertyChanged += TariffSetRegisterOnPropertyChanged;

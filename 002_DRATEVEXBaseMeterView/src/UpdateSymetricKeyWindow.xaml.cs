@@ -31,6 +31,7 @@ namespace DRATEVEX.BaseMeter.View
         // notification.
         if (Equals(value, currentMeterKey)) return;
         currentMeterKey = value;
+        NewMeterKey = SymKeyCalculation.Calc(currentMeterKey, z1);
         OnPropertyChanged();
         CheckParameters();
       }
@@ -55,8 +56,8 @@ namespace DRATEVEX.BaseMeter.View
       {
         if (Equals(value, z1)) return;
         z1 = value;
-        // The new key is derived only here, from the current key held at this moment. Setting
-        // CurrentMeterKey afterwards does not re-derive it.
+        // The new key is derived here and again whenever CurrentMeterKey changes, so the order of
+        // entry does not matter.
         NewMeterKey = SymKeyCalculation.Calc(currentMeterKey, z1);
         OnPropertyChanged();
         CheckParameters();

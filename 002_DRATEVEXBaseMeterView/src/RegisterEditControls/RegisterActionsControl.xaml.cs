@@ -129,14 +129,11 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
                     new ComboItem((10000).ToString("N0"), 4ul),
                     new ComboItem((100000).ToString("N0"), 5ul)
                 };
-                // Index 3 (5000) is the default when the value is missing or zero, so a stored 0
-                // (200) can never be shown as current.
+                // Index 3 (5000) is the default when the value is missing.
                 var currentValue = 0x3ul;
                 if (register.Value is ulong)
                 {
                     currentValue = (ulong)register.Value;
-                    if (currentValue == 0)
-                        currentValue = 0x3ul;
                 }
                 var current = items.FirstOrDefault(i => (ulong)i.Value == currentValue);
                 var dialog = new EditComboSelectionWindow(register, items, current);
@@ -374,7 +371,7 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
             else if (register.Id == RegisterIds.DisplayPowerForOneHourAfterPowerUp)
             {
                 // The register can hold either a bool or a level. A bool gets an on/off dialog,
-                // and any other value is treated as a ulong from 0 to 2.
+                // and any other value a choice of the levels 0 to 2, preselected where it is a ulong.
                 if (register.Value is bool)
                 {
                     var dialog = new EditBooleanWindow(register, Properties.Resources.Label_On, Properties.Resources.Label_Off);
@@ -389,7 +386,7 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
                         new ComboItem("Label_OneHour", 1ul),
                         new ComboItem("DisplayPower_Permanent", 2ul)
                     };
-                    var current = items.FirstOrDefault(i => (ulong)i.Value == (ulong)register.Value);
+                    var current = items.FirstOrDefault(i => register.Value is ulong && (ulong)i.Value == (ulong)register.Value);
                     var dialog = new EditComboSelectionWindow(register, items, current);
                     if (dialog.ShowDialog() == true && dialog.SelectedItem != null)
                         register.WriteValue((ulong)((ComboItem)dialog.SelectedItem).Value);
