@@ -94,18 +94,6 @@ namespace DRATEVEX.Metering.MBus.OMS
         /// </summary>
         public int SessionNumber => (int)SN;
 
-        private static long BitshiftConversion(int initialPosition, IReadOnlyList<byte>? frame)
-        {
-            if(frame == null)
-                throw new ArgumentNullException(nameof(frame));
-
-            return
-                frame[initialPosition + 0] |
-                frame[initialPosition + 1] << 8 |
-                frame[initialPosition + 2] << 16 |
-                frame[initialPosition + 3] << 24;
-        }
-
         /// <summary>
         /// A 16-byte buffer built from 12 IV bytes and 4 key bytes, to which a 6-byte server id is
         /// appended to form a 22-byte result.
