@@ -60,7 +60,7 @@ namespace DRATEVEX.BaseMeter.View
 
   public static class BaseMeterDeviceType
   {
-    public static DRATEVEX.Metering.LMN.BaseMeter.Utils.DeviceClass dC;
+    public static DRATEVEX.Metering.LMN.BaseMeter.Utils.DeviceClass DeviceClass;
     public static bool IsBz = true;
   }
 }

@@ -75,7 +75,7 @@ namespace DRATEVEX.BaseMeter.View
                         throw;
                     }
                 });
-                BaseMeterDeviceType.dC = info.DeviceClass;
+                BaseMeterDeviceType.DeviceClass = info.DeviceClass;
                 BaseMeterDeviceType.IsBz = info.DeviceClass == DeviceClass.None;
                 infoControl = new BaseMeterLmnInfoControl(this, info.Device, useSecureCommunication, info);
                 InfoPanel.Content = infoControl;
@@ -155,7 +155,7 @@ namespace DRATEVEX.BaseMeter.View
             ConnectPanel.IsEnabled = licensed && infoControl == null;
             DisconnectButton.IsEnabled = infoControl != null;
             StatusText.Text = !licensed ? "No valid licence: connecting needs one (Licence...)."
-                : infoControl == null ? "Not connected." : "Connected, meter class " + BaseMeterDeviceType.dC + ".";
+                : infoControl == null ? "Not connected." : "Connected, meter class " + BaseMeterDeviceType.DeviceClass + ".";
         }
     }
 }

@@ -88,12 +88,12 @@ namespace DRATEVEX.BaseMeter.View.Converters
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_MeterFirmwareVersionBZ", null, culture);
                     }
 
-                    if (BaseMeterDeviceType.dC.HasFlag(DeviceClass.Dvs))
+                    if (BaseMeterDeviceType.DeviceClass.HasFlag(DeviceClass.Dvs))
                     {
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_MeterFirmwareVersionDVS", null, culture);
                     }
 
-                    if (BaseMeterDeviceType.dC.HasFlag(DeviceClass.Ehz))
+                    if (BaseMeterDeviceType.DeviceClass.HasFlag(DeviceClass.Ehz))
                     {
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_ApplicationFirmwareVersion", null, culture);
                     }
@@ -108,12 +108,12 @@ namespace DRATEVEX.BaseMeter.View.Converters
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_BootloaderFirmwareVersion", null, culture);
                     }
 
-                    if (BaseMeterDeviceType.dC.HasFlag(DeviceClass.Dvs))
+                    if (BaseMeterDeviceType.DeviceClass.HasFlag(DeviceClass.Dvs))
                     {
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_PlugInFirmwareVersion", null, culture);
                     }
 
-                    if (BaseMeterDeviceType.dC.HasFlag(DeviceClass.Ehz))
+                    if (BaseMeterDeviceType.DeviceClass.HasFlag(DeviceClass.Ehz))
                     {
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_BootloaderFirmwareVersion", null, culture);
                     }
@@ -123,7 +123,7 @@ namespace DRATEVEX.BaseMeter.View.Converters
                 // 1.0.0.2.0.2
                 case 1099511758850:
                     // Every non-EHZ device, BZ included, gets the bootloader version label here.
-                    if (BaseMeterDeviceType.dC.HasFlag(DeviceClass.Ehz))
+                    if (BaseMeterDeviceType.DeviceClass.HasFlag(DeviceClass.Ehz))
                     {
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_MeteringFirmwareVersion", null, culture);
                     }
@@ -150,12 +150,12 @@ namespace DRATEVEX.BaseMeter.View.Converters
                         return LocalizeDictionary.Instance.GetLocalizedObject("Label_FirmwareChecksum", null, culture);
                     }
 
-                    if (BaseMeterDeviceType.dC.HasFlag(DeviceClass.Dvs))
+                    if (BaseMeterDeviceType.DeviceClass.HasFlag(DeviceClass.Dvs))
                     {
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_ChecksumPlugin", null, culture);
                     }
 
-                    if (BaseMeterDeviceType.dC.HasFlag(DeviceClass.Ehz))
+                    if (BaseMeterDeviceType.DeviceClass.HasFlag(DeviceClass.Ehz))
                     {
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_ChecksumApplication", null, culture);
                     }
@@ -171,12 +171,12 @@ namespace DRATEVEX.BaseMeter.View.Converters
                         return LocalizeDictionary.Instance.GetLocalizedObject("Label_GetParamError", null, culture);
                     }
 
-                    if (BaseMeterDeviceType.dC.HasFlag(DeviceClass.Dvs))
+                    if (BaseMeterDeviceType.DeviceClass.HasFlag(DeviceClass.Dvs))
                     {
                         return LocalizeDictionary.Instance.GetLocalizedObject("Obis_ChecksumMeter", null, culture);
                     }
 
-                    if (BaseMeterDeviceType.dC.HasFlag(DeviceClass.Ehz))
+                    if (BaseMeterDeviceType.DeviceClass.HasFlag(DeviceClass.Ehz))
                     {
                         return LocalizeDictionary.Instance.GetLocalizedObject("Label_Checksum2Ehz", null, culture);
                     }
