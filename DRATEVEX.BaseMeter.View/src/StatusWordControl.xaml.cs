@@ -54,8 +54,7 @@ namespace DRATEVEX.BaseMeter.View
         if (Value.Value is ulong ) // Do not switch on type! Switching on types with constant null-pattern causes a compiler error!
         { 
           // Only the low 32 bits of the reading are kept, e.g. 0x1_0000_0003 becomes 3.
-          StatusWord result = (StatusWord)(uint) (ulong) Value.Value;
-          return result;
+          return (StatusWord)(uint) (ulong) Value.Value;
         }
 
         // Any other boxed type, such as uint or long, does not match "is ulong" and is shown as

@@ -65,8 +65,7 @@ namespace DRATEVEX.BaseMeter.View
         if (tariffConfigurationRegister.Value is ulong ) // Do not switch on type! Switching on types with constant null-pattern causes a compiler error!
         { 
           // Only the low 8 bits are kept, e.g. 0x1FF becomes 0xFF.
-          TariffConfiguration result = (TariffConfiguration)(byte) (ulong) tariffConfigurationRegister.Value;
-          return result;
+          return (TariffConfiguration)(byte) (ulong) tariffConfigurationRegister.Value;
         }
 
         return 0;
