@@ -192,10 +192,9 @@ namespace DRATEVEX.BaseMeter.View.RegisterEditControls
                     current == 0 ? "IEC1107" : "SML");
                 if (dialog.ShowDialog() == true)
                 {
-                    var result = dialog.SelectedItem;
                     // Writing back uses a byte, while reading expects a ulong. An unexpected
                     // selection falls back to 0 (IEC1107).
-                    switch (result as string)
+                    switch (dialog.SelectedItem as string)
                     {
                         case "IEC1107":
                             register.WriteValue((byte)0);
