@@ -11,8 +11,7 @@ namespace DRATEVEX.BaseMeter.View.Utils
     /// </summary>
     public class UdpDeviceLookup : IDisposable
     {
-        // The first commit does not tell what the module expects; this text is the one the stand-in
-        // (stubs/EthModR4StandIn.cs) answers.
+        // The search datagram; the stand-in module (stubs/EthModR4StandIn.cs) answers this text.
         public static readonly byte[] SearchRequest = Encoding.ASCII.GetBytes("EthModR4 search");
 
         private readonly int port;
