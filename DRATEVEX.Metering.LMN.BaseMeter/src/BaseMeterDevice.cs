@@ -115,7 +115,7 @@ namespace DRATEVEX.Metering.LMN.BaseMeter
         {
             if (answer is AttentionResponse attention)
             {
-                return (ResultCode)(ushort)((ulong)attention.AttentionNo & 0xFFFF);
+                return (ResultCode)((ulong)attention.AttentionNo & 0xFFFF);
             }
 
             throw new IOException("The meter answered with " + answer?.GetType().Name);
