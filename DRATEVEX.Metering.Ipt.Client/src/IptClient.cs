@@ -701,7 +701,7 @@ namespace DRATEVEX.Metering.Ipt.Client
             continueReceiveData.Reset();
             while (offset < data.Length)
             {
-                offset += (int)inputBuffer.WriteBuffer(data.GetBuffer(), offset, (int)(data.Length - offset));
+                offset += inputBuffer.WriteBuffer(data.GetBuffer(), offset, (int)(data.Length - offset));
                 if (inputBuffer.BytesFree == 0 && data.Length - offset > 0)
                 {
                     continueReceiveData.WaitOne();
