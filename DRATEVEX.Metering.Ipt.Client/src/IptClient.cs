@@ -520,7 +520,7 @@ namespace DRATEVEX.Metering.Ipt.Client
             var key = new byte[32];
 
             var j = 0;
-            for (var i = 8; i < buf.Length; i++)
+            for (var i = Header.Size; i < buf.Length; i++)
             {
                 buf[i] = (byte)(buf[i] ^ key[j++]);
                 if (j >= key.Length)
