@@ -112,7 +112,7 @@ namespace DRATEVEX.Metering.Ipt.Client
 
         public IptClient()
         {
-            ReactionTime = TimeSpan.FromSeconds(0);
+            ReactionTime = TimeSpan.Zero;
             CurrentState = ClientState.Unconnected;
             RequestTimeout = TimeSpan.FromSeconds(60);
         }
@@ -233,7 +233,7 @@ namespace DRATEVEX.Metering.Ipt.Client
             {
                 if (ReactionTime.TotalSeconds > 0)
                 {
-                    watchdogTimer = new Timer(SendWatchdogResponse, null, TimeSpan.FromMilliseconds(0),
+                    watchdogTimer = new Timer(SendWatchdogResponse, null, TimeSpan.Zero,
                         ReactionTime);
                 }
             }
