@@ -1133,13 +1133,13 @@ namespace DRATEVEX.Metering.Ipt.Client
         {
             lock (watchdogTimerLock)
             {
-                var t = watchdogTimer;
+                var timer = watchdogTimer;
                 watchdogTimer = null;
 
-                if (t != null)
+                if (timer != null)
                 {
-                    t.Change(Timeout.Infinite, Timeout.Infinite);
-                    t.Dispose();
+                    timer.Change(Timeout.Infinite, Timeout.Infinite);
+                    timer.Dispose();
                 }
             }
         }
