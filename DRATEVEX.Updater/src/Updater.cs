@@ -89,9 +89,8 @@ namespace DRATEVEX.Updater
 			try
 			{
 				State = UpdaterState.SearchingForUpdate;
-				var info = await(baseUrl + name + "/info.json")
+				LastUpdateInfo = await(baseUrl + name + "/info.json")
 					.GetJsonAsync<UpdateInfo>();
-				LastUpdateInfo = info;
 			}
 			catch
 			{
