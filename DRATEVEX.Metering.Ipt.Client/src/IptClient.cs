@@ -112,7 +112,7 @@ namespace DRATEVEX.Metering.Ipt.Client
 
         public IptClient()
         {
-            ReactionTime = TimeSpan.FromSeconds(0);
+            ReactionTime = TimeSpan.Zero;
             CurrentState = ClientState.Unconnected;
             RequestTimeout = TimeSpan.FromSeconds(60);
         }
@@ -233,7 +233,7 @@ namespace DRATEVEX.Metering.Ipt.Client
             {
                 if (ReactionTime.TotalSeconds > 0)
                 {
-                    watchdogTimer = new Timer(SendWatchdogResponse, null, TimeSpan.FromMilliseconds(0),
+                    watchdogTimer = new Timer(SendWatchdogResponse, null, TimeSpan.Zero,
                         ReactionTime);
                 }
             }
@@ -520,7 +520,7 @@ namespace DRATEVEX.Metering.Ipt.Client
             var key = new byte[32];
 
             var j = 0;
-            for (var i = 8; i < buf.Length; i++)
+            for (var i = Header.Size; i < buf.Length; i++)
             {
                 buf[i] = (byte)(buf[i] ^ key[j++]);
                 if (j >= key.Length)
@@ -701,7 +701,7 @@ namespace DRATEVEX.Metering.Ipt.Client
             continueReceiveData.Reset();
             while (offset < data.Length)
             {
-                offset += (int)inputBuffer.WriteBuffer(data.GetBuffer(), offset, (int)(data.Length - offset));
+                offset += inputBuffer.WriteBuffer(data.GetBuffer(), offset, (int)(data.Length - offset));
                 if (inputBuffer.BytesFree == 0 && data.Length - offset > 0)
                 {
                     continueReceiveData.WaitOne();
@@ -1133,13 +1133,13 @@ namespace DRATEVEX.Metering.Ipt.Client
         {
             lock (watchdogTimerLock)
             {
-                var t = watchdogTimer;
+                var timer = watchdogTimer;
                 watchdogTimer = null;
 
-                if (t != null)
+                if (timer != null)
                 {
-                    t.Change(Timeout.Infinite, Timeout.Infinite);
-                    t.Dispose();
+                    timer.Change(Timeout.Infinite, Timeout.Infinite);
+                    timer.Dispose();
                 }
             }
         }
