@@ -66,8 +66,7 @@ namespace DRATEVEX.ModbusDinRailMeters
 
                         if (item[0] == length && item[1] == 0x06) // check fileheader to filter out failures
                         {
-                            int data2 = GetIntValue(item.Skip(2).ToArray());
-                            entries.Add(GenerateResultValue(register, data2));
+                            entries.Add(GenerateResultValue(register, GetIntValue(item.Skip(2).ToArray())));
                         }
 
                         rawData.RemoveRange(0, length + 1);
@@ -99,8 +98,7 @@ namespace DRATEVEX.ModbusDinRailMeters
                 request.AddRange(BitConverter.GetBytes((ushort)2).Reverse());         // register length, fixed to 2
             }
 
-            byte length = (byte)(request.Count - 1);
-            request[0] = length;
+            request[0] = (byte)(request.Count - 1);
 
             return request.ToArray();
         }
@@ -154,9 +152,7 @@ namespace DRATEVEX.ModbusDinRailMeters
 
             var readFileRequest = new ReadFileRequest(slaveId, request);
             ReadFileResponse response = await master.ExecuteCustomMessage<ReadFileResponse>(readFileRequest, token);
-            List<ResultValue> entry = ParseFileResponse(response.Data, registers);
-
-            return entry;
+            return ParseFileResponse(response.Data, registers);
         }
 
         public async Task<List<RegisterDefinition>> ReadLoadProfileConfiguration(CancellationToken token)
@@ -174,8 +170,7 @@ namespace DRATEVEX.ModbusDinRailMeters
             {
                 if (RegisterIds.RegisterMappingDictionary.Any(a => a.Value.Address == adr))
                 {
-                    KeyValuePair<DataRegisters, RegisterDefinition> temp = RegisterIds.RegisterMappingDictionary.First(i => i.Value.Address == adr);
-                    registers.Add(temp.Value);
+                    registers.Add(RegisterIds.RegisterMappingDictionary.First(i => i.Value.Address == adr).Value);
                 }
                 else
                 {
@@ -221,14 +216,12 @@ namespace DRATEVEX.ModbusDinRailMeters
 
         public async Task<ushort[]> ReadRegister(ushort address, ushort registerCount, CancellationToken token)
         {
-            ushort[] result = await master.ReadHoldingRegisters(
+            return await master.ReadHoldingRegisters(
                 slaveId,
                 address,
                 registerCount,
                 token
                 );
-
-            return result;
         }
 
         public async Task<DateTime> ReadClock(CancellationToken token)
@@ -416,8 +409,7 @@ namespace DRATEVEX.ModbusDinRailMeters
                 data.AddRange(regData);
             }
 
-            int v = BitConverter.ToInt32(data.ToArray(), 0);
-            return v;
+            return BitConverter.ToInt32(data.ToArray(), 0);
         }
 
         /// <summary>
@@ -463,8 +455,7 @@ namespace DRATEVEX.ModbusDinRailMeters
         private static int GetIntValue(byte[] response)
         {
             response = response.Reverse().ToArray();
-            int temp = BitConverter.ToInt32(response, 0);
-            return temp;
+            return BitConverter.ToInt32(response, 0);
         }
 
         #endregion
