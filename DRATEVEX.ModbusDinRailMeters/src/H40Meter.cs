@@ -255,7 +255,7 @@ namespace DRATEVEX.ModbusDinRailMeters
             await master.WriteMultipleRegisters(slaveId, REGISTER_TIMESTAMP_DATE, new ushort[] {
                 (ushort)((timestamp.Year - 2000 << 8) | timestamp.Month),
                 (ushort)((timestamp.Day << 8) | (byte)timestamp.DayOfWeek),
-                (ushort)((timestamp.Hour << 8) | (byte)timestamp.Minute),
+                (ushort)((timestamp.Hour << 8) | timestamp.Minute),
                 (ushort)((timestamp.Second << 8)) },
                 token);
         }
