@@ -16,9 +16,9 @@ namespace DRATEVEX.ModbusDinRailMeters
 
         private readonly byte[] data;
 
-        public ReadFileRequest(byte slaveAddess, byte[] data)
+        public ReadFileRequest(byte slaveAddress, byte[] data)
         {
-            this.SlaveAddress = slaveAddess;
+            this.SlaveAddress = slaveAddress;
             this.data = data;
         }
 
