@@ -109,7 +109,7 @@ namespace DRATEVEX.Metering.MBus.OMS
         /// </summary>
         private bool ReadHeaders(MemoryStream ms)
         {
-            while(ms.HaseMoreData())
+            while(ms.HasMoreData())
             {
                 var ci = (byte)ms.ReadByte();
 

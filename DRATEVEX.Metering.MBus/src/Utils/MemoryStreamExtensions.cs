@@ -25,7 +25,7 @@ namespace DRATEVEX.Metering.MBus.Utils
             return ((uint)b[3]) << 24 | ((uint)b[2]) << 16 | ((uint)b[1]) << 8 | b[0];
         }
 
-        public static bool HaseMoreData(this MemoryStream stream)
+        public static bool HasMoreData(this MemoryStream stream)
         {
             // Example: at position 10 in a 10-byte stream this returns false.
             return stream.Position != stream.Length;
