@@ -367,7 +367,7 @@ namespace DRATEVEX.Metering.MBus.OMS
         /// </summary>
         private List<byte> DecryptData(byte[] encryptedData, byte[] key, byte[] initializationVector, int numberOfEncryptedBlocks)
         {
-            var decyrptedData = new List<byte>();
+            var decryptedData = new List<byte>();
 
             if(numberOfEncryptedBlocks > 0)
             {
@@ -394,7 +394,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                                     availableBytesToDecrypt = cryptoStream.Read(buffer, 0, buffer.Length);
                                     // The whole 16-byte buffer is added even if Read returned
                                     // fewer bytes.
-                                    decyrptedData.AddRange(buffer);
+                                    decryptedData.AddRange(buffer);
                                 }
 
                                 memoryStream.Close();
@@ -409,10 +409,10 @@ namespace DRATEVEX.Metering.MBus.OMS
                 }
             }
 
-            if(encryptedData.Length > decyrptedData.Count)
-                decyrptedData.AddRange(encryptedData.Skip(decyrptedData.Count));
+            if(encryptedData.Length > decryptedData.Count)
+                decryptedData.AddRange(encryptedData.Skip(decryptedData.Count));
 
-            return decyrptedData;
+            return decryptedData;
         }
 
         private bool DecryptExtendedLinkLayerFrame(byte[] key)
