@@ -379,7 +379,6 @@ namespace DRATEVEX.Metering.MBus.OMS
                     rijndaelManaged.KeySize      = 128;
                     rijndaelManaged.Key          = key;
                     rijndaelManaged.IV           = initializationVector;
-                    var availableBytesToDecrypt = 16 * numberOfEncryptedBlocks;
 
                     using(var cryptoTransform = rijndaelManaged.CreateDecryptor(rijndaelManaged.Key, rijndaelManaged.IV))
                     {
@@ -391,7 +390,7 @@ namespace DRATEVEX.Metering.MBus.OMS
 
                                 for(int i = 0; i < numberOfEncryptedBlocks; i++)
                                 {
-                                    availableBytesToDecrypt = cryptoStream.Read(buffer, 0, buffer.Length);
+                                    cryptoStream.Read(buffer, 0, buffer.Length);
                                     // The whole 16-byte buffer is added even if Read returned
                                     // fewer bytes.
                                     decryptedData.AddRange(buffer);
