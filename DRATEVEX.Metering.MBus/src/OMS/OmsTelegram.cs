@@ -301,7 +301,7 @@ namespace DRATEVEX.Metering.MBus.OMS
             macData[0]  = 0x00; // Mode 7 additional parameter
             var k_Enc   = Aes128.Cmac(key, macData);
             // Decryption in mode 7 uses an all-zero IV with the derived encryption key.
-            var payload = DecryptData(transportLayer.Data, k_Enc, new byte[16], (int)transportLayer.ConfigurationField.NumberOfEncryptedBlocks);
+            var payload = DecryptData(transportLayer.Data, k_Enc, new byte[16], transportLayer.ConfigurationField.NumberOfEncryptedBlocks);
 
             if(payload.Count == 0)
                 return false;
@@ -346,7 +346,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                     transportLayer.Data,
                     key,
                     iv,
-                    (int)transportLayer.ConfigurationField.NumberOfEncryptedBlocks);
+                    transportLayer.ConfigurationField.NumberOfEncryptedBlocks);
 
             if(payload.Count == 0)
                 return false;
