@@ -307,7 +307,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                 return false;
 
             // A first byte other than 0x2F is taken as a failed decryption, with no blocks parsed.
-            if(payload[0] != 0x2f)
+            if(payload[0] != EncryptionVerification)
                 return false;
 
             ParseApplicationData(payload, 2);
