@@ -113,9 +113,7 @@ namespace DRATEVEX.Metering.MBus.OMS
             // stream. Mode 7 needs exactly these bytes for its MAC.
             var headerData = new byte[headerLength + 1];
             headerData[0]   = ci;
-            // ReSharper disable once UnusedVariable
-            var red = stream.Read(headerData, 1, (int)headerLength);
-            // ReSharper restore UnusedVariable
+            stream.Read(headerData, 1, (int)headerLength);
             HeaderData = headerData;
 
             if(HasData(ControlInformationField))
@@ -137,9 +135,7 @@ namespace DRATEVEX.Metering.MBus.OMS
         private void ReadLongHeader(MemoryStream stream)
         {
             var bytes = new byte[4];
-            // ReSharper disable once UnusedVariable
-            var red = stream.Read(bytes, 0, bytes.Length);
-            // ReSharper restore UnusedVariable
+            stream.Read(bytes, 0, bytes.Length);
 
             IdentificationNumber = bytes;
             // The identification number is BCD with the low byte first, and IdentificationNumber
@@ -147,9 +143,7 @@ namespace DRATEVEX.Metering.MBus.OMS
             Ident                = BcdConversion.BcdToUInt(bytes, 0, 4);
 
             bytes = new byte[2];
-            // ReSharper disable once UnusedVariable
-            red = stream.Read(bytes, 0, bytes.Length);
-            // ReSharper restore UnusedVariable
+            stream.Read(bytes, 0, bytes.Length);
 
             Manufacturer = FixedDataHeader.GetManufacturerId(bytes, 0);
 
@@ -166,9 +160,7 @@ namespace DRATEVEX.Metering.MBus.OMS
         {
             var restLength = stream.Length - stream.Position;
             var bytes      = new byte[restLength];
-            // ReSharper disable once UnusedVariable
-            var red = stream.Read(bytes, 0, bytes.Length);
-            // ReSharper restore UnusedVariable
+            stream.Read(bytes, 0, bytes.Length);
 
             Data = bytes;
         }
