@@ -76,13 +76,13 @@ namespace DRATEVEX.Metering.MBus.OMS
                 // The low nibble selects the MAC length read further down. Without a message
                 // control field this stays at its default, so a MAC present flag alone reads no
                 // MAC.
-                AuthenticationType = (AuthenticationType)(byte)(MessageControlField & 0x0f);
+                AuthenticationType = (AuthenticationType)(MessageControlField & 0x0f);
             }
 
             if (fragmentationControlFieldPresent)
             {
                 // The bytes are skipped only to keep the stream aligned for the fields after them.
-                var _ = stream.ReadBytes(2);
+                stream.ReadBytes(2);
             }
             if (messageCounterFieldPresent)
             {
