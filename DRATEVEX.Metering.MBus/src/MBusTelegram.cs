@@ -416,10 +416,10 @@ namespace DRATEVEX.Metering.MBus
                 // bytes 4 to length - 3.
                 int length = rawData[1] + 6;
 
-                var ccc = CalcCheckSum(rawData, 4, length - 3);
-                var ccf = rawData[length - 2];
+                var calculatedChecksum = CalcCheckSum(rawData, 4, length - 3);
+                var checksumField = rawData[length - 2];
 
-                if (ccf != ccc)
+                if (checksumField != calculatedChecksum)
                 {
                     return TelegramFormat.LongFrameInvalidCrc;
                 }
