@@ -263,7 +263,7 @@ namespace DRATEVEX.Metering.MBus
             switch (vdb.Type)
             {
                 case BaseType.String:
-                    if(obisId == (ObisId)0x600109FFUL && vdb.GetDataAsBytes().IsAscii())
+                    if(obisId == ObisOms.OwnershipNumber && vdb.GetDataAsBytes().IsAscii())
                     {
                         outValue = Encoding.ASCII.GetString(vdb.GetDataAsBytes()); // special serial number
                     }
