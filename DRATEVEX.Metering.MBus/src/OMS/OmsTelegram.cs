@@ -379,6 +379,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                     rijndaelManaged.KeySize      = 128;
                     rijndaelManaged.Key          = key;
                     rijndaelManaged.IV           = initializationVector;
+                    var availableBytesToDecrypt = 16 * numberOfEncryptedBlocks;
 
                     using(var cryptoTransform = rijndaelManaged.CreateDecryptor(rijndaelManaged.Key, rijndaelManaged.IV))
                     {
@@ -390,7 +391,7 @@ namespace DRATEVEX.Metering.MBus.OMS
 
                                 for(int i = 0; i < numberOfEncryptedBlocks; i++)
                                 {
-                                    cryptoStream.Read(buffer, 0, buffer.Length);
+                                    availableBytesToDecrypt = cryptoStream.Read(buffer, 0, buffer.Length);
                                     // The whole 16-byte buffer is added even if Read returned
                                     // fewer bytes.
                                     decryptedData.AddRange(buffer);
