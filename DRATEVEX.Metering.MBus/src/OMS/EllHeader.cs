@@ -156,7 +156,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                 using (ICryptoTransform decryptor = aes.CreateEncryptor(aes.Key, aes.IV))
                 {
                     byte[] IVEncrypted = new byte[16];
-                    int counter = decryptor.TransformBlock(IV, 0, IV.Length, IVEncrypted, 0);
+                    decryptor.TransformBlock(IV, 0, IV.Length, IVEncrypted, 0);
 
                     for (int ii = 0; ii < 16 && i < EncryptedData.Length; ii++, i++)
                     {
