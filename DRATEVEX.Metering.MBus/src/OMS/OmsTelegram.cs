@@ -109,7 +109,7 @@ namespace DRATEVEX.Metering.MBus.OMS
         /// </summary>
         private bool ReadHeaders(MemoryStream ms)
         {
-            while(ms.HaseMoreData())
+            while(ms.HasMoreData())
             {
                 var ci = (byte)ms.ReadByte();
 
@@ -301,13 +301,13 @@ namespace DRATEVEX.Metering.MBus.OMS
             macData[0]  = 0x00; // Mode 7 additional parameter
             var k_Enc   = Aes128.Cmac(key, macData);
             // Decryption in mode 7 uses an all-zero IV with the derived encryption key.
-            var payload = DecryptData(transportLayer.Data, k_Enc, new byte[16], (int)transportLayer.ConfigurationField.NumberOfEncryptedBlocks);
+            var payload = DecryptData(transportLayer.Data, k_Enc, new byte[16], transportLayer.ConfigurationField.NumberOfEncryptedBlocks);
 
             if(payload.Count == 0)
                 return false;
 
             // A first byte other than 0x2F is taken as a failed decryption, with no blocks parsed.
-            if(payload[0] != 0x2f)
+            if(payload[0] != EncryptionVerification)
                 return false;
 
             ParseApplicationData(payload, 2);
@@ -346,7 +346,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                     transportLayer.Data,
                     key,
                     iv,
-                    (int)transportLayer.ConfigurationField.NumberOfEncryptedBlocks);
+                    transportLayer.ConfigurationField.NumberOfEncryptedBlocks);
 
             if(payload.Count == 0)
                 return false;
@@ -367,7 +367,7 @@ namespace DRATEVEX.Metering.MBus.OMS
         /// </summary>
         private List<byte> DecryptData(byte[] encryptedData, byte[] key, byte[] initializationVector, int numberOfEncryptedBlocks)
         {
-            var decyrptedData = new List<byte>();
+            var decryptedData = new List<byte>();
 
             if(numberOfEncryptedBlocks > 0)
             {
@@ -394,7 +394,7 @@ namespace DRATEVEX.Metering.MBus.OMS
                                     availableBytesToDecrypt = cryptoStream.Read(buffer, 0, buffer.Length);
                                     // The whole 16-byte buffer is added even if Read returned
                                     // fewer bytes.
-                                    decyrptedData.AddRange(buffer);
+                                    decryptedData.AddRange(buffer);
                                 }
 
                                 memoryStream.Close();
@@ -409,10 +409,10 @@ namespace DRATEVEX.Metering.MBus.OMS
                 }
             }
 
-            if(encryptedData.Length > decyrptedData.Count)
-                decyrptedData.AddRange(encryptedData.Skip(decyrptedData.Count));
+            if(encryptedData.Length > decryptedData.Count)
+                decryptedData.AddRange(encryptedData.Skip(decryptedData.Count));
 
-            return decyrptedData;
+            return decryptedData;
         }
 
         private bool DecryptExtendedLinkLayerFrame(byte[] key)
