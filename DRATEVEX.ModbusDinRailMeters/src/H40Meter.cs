@@ -209,7 +209,7 @@ namespace DRATEVEX.ModbusDinRailMeters
                 token
                 );
 
-            // A four register MeterId read as unsigned keeps only the low 32 bits through
+            // A three register MeterId read as unsigned keeps only the low 32 bits through
             // ToUInt32.
             return GenerateResultValue(requestRegister, requestRegister.Unsigned ? GetUIntValue(result) : GetIntValue(result));
         }
