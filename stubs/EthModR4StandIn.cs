@@ -1,4 +1,4 @@
-// Stand-in for the Ethernet module (EthMod R4) that the BaseMeter View (002) finds with its UDP search
+// Stand-in for the Ethernet module (EthMod R4) that the BaseMeter View finds with its UDP search
 // (Utils.UdpDeviceLookup): it answers each search datagram with its identification text.
 using System;
 using System.Net;

@@ -1,5 +1,5 @@
-// Stand-in for an IP-T master: the server that IP-T clients (007 IptClient) log in to, which connects them
-// with each other and relays pushed data. It speaks the wire format through 017's encoder and decoder.
+// Stand-in for an IP-T master: the server that IP-T clients (IptClient) log in to, which connects them
+// with each other and relays pushed data. It speaks the wire format through IptOutputEncoder and IptInputDecoder.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stands in for a device's boot loader that takes a firmware image over XModem-1K with CRC (the receiver
-// side of 005's XModem). `xmodem-receiver <serial port> <output file> [image size]`: sends 'C', checks
+// side of the FirmwareDownloader's XModemTransfer). `xmodem-receiver <serial port> <output file> [image size]`: sends 'C', checks
 // each block's number, complement and CRC, answers ACK or NAK, ACKs EOT and writes the image to the file
 // (padding cut at the image size, if given).
 using DRATEVEX.Metering.Base;
