@@ -264,7 +264,7 @@ namespace DRATEVEX.Stubs
         private void Tick()
         {
             DateTime now = DateTime.UtcNow + clockOffset;
-            Set(0x400, (int)(uint)new DateTimeOffset(now).ToUnixTimeSeconds());
+            Set(0x400, (int)new DateTimeOffset(now).ToUnixTimeSeconds());
             map[0x405] = (ushort)((now.Year - 2000) << 8 | now.Month);
             map[0x406] = (ushort)(now.Day << 8 | (int)now.DayOfWeek);
             map[0x407] = (ushort)(now.Hour << 8 | now.Minute);
