@@ -127,8 +127,8 @@ namespace DRATEVEX.LMN.Test
         public void HdlcReaderRejectsBadFcs()
         {
             var frame = new HdlcFrame(HdlcFrameType.IFrame) { Information = new MemoryStream(new byte[] { 1, 2, 3 }) };
-            frame.SourceAddress.Set(16);
-            frame.DestinationAddress.Set(16, 17);
+            frame.SourceAddress.Set(BaseMeterDevice.ClientAddress);
+            frame.DestinationAddress.Set(BaseMeterDevice.MeterAddressUpper, BaseMeterDevice.MeterAddressLower);
             frame.ControlByte.SendSequence = 3;
             var stream = new MemoryStream();
             new HdlcFrameWriter(stream).Write(frame);
@@ -136,7 +136,7 @@ namespace DRATEVEX.LMN.Test
 
             var read = new HdlcFrameReader(new MemoryStream(data)).Read();
             Assert.AreEqual(3, read.ControlByte.SendSequence);
-            Assert.AreEqual(17, read.DestinationAddress.Lower);
+            Assert.AreEqual(BaseMeterDevice.MeterAddressLower, read.DestinationAddress.Lower);
             CollectionAssert.AreEqual(new byte[] { 1, 2, 3 }, ((MemoryStream)read.Information).ToArray());
 
             data[data.Length - 2] ^= 0x01;
