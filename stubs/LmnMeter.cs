@@ -89,7 +89,7 @@ namespace DRATEVEX.Stubs
 
                 Copy(frame.DestinationAddress, answer.SourceAddress);
                 Copy(frame.SourceAddress, answer.DestinationAddress);
-                answer.ControlByte.PoolFinal = true;
+                answer.ControlByte.PollFinal = true;
                 writer.Write(answer);
             }
         }

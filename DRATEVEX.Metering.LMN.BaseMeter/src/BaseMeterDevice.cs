@@ -161,7 +161,7 @@ namespace DRATEVEX.Metering.LMN.BaseMeter
         {
             frame.SourceAddress.Set(ClientAddress);
             frame.DestinationAddress.Set(MeterAddressUpper, MeterAddressLower);
-            frame.ControlByte.PoolFinal = true;
+            frame.ControlByte.PollFinal = true;
             lock (exchangeLock)
             {
                 writer.Write(frame);

@@ -17,7 +17,7 @@ namespace DRATEVEX.Metering.LMN.HDLC.Test
 			var frame = new HdlcFrame(HdlcFrameType.SNrm);
 			frame.SourceAddress.Set(16);
 			frame.DestinationAddress.Set(16, 17);
-			frame.ControlByte.PoolFinal = true;
+			frame.ControlByte.PollFinal = true;
 			target.Write(frame);
 
 			// Length 8 counts the bytes between the flags: format 2, addresses 3, control 1,
@@ -30,7 +30,7 @@ namespace DRATEVEX.Metering.LMN.HDLC.Test
 			frame = new HdlcFrame(HdlcFrameType.UA);
 			frame.DestinationAddress.Set(16);
 			frame.SourceAddress.Set(16, 17);
-			frame.ControlByte.PoolFinal = true;
+			frame.ControlByte.PollFinal = true;
 			frame.Information = new MemoryStream(new byte[] {129, 128, 18, 05, 01, 126, 06, 01, 126, 07, 04, 00, 00, 00, 01, 08, 04, 00, 00, 00, 01});
 			// Clear the SNRM bytes so the next comparison sees only the UA frame.
 			s.SetLength(0);
@@ -60,7 +60,7 @@ namespace DRATEVEX.Metering.LMN.HDLC.Test
 			var frame = new HdlcFrame(HdlcFrameType.IFrame);
 			frame.SourceAddress.Set(16);
 			frame.DestinationAddress.Set(16, 17);
-			frame.ControlByte.PoolFinal = true;
+			frame.ControlByte.PollFinal = true;
 			// 2046 data bytes plus header and checksums exceed the maximum frame size, so Write
 			// must throw.
 			frame.Information = new MemoryStream(new byte[2046]);

@@ -13,7 +13,7 @@ namespace DRATEVEX.Metering.LMN.HDLC
 
 		public HdlcFrameType FrameType { get; set; }
 
-		public bool PoolFinal { get; set; }
+		public bool PollFinal { get; set; }
 
 		public int SendSequence { get; set; }
 
@@ -26,7 +26,7 @@ namespace DRATEVEX.Metering.LMN.HDLC
 		{
 			get
 			{
-				byte pollFinal = PoolFinal ? PollFinalBit : (byte)0;
+				byte pollFinal = PollFinal ? PollFinalBit : (byte)0;
 				if (FrameType == HdlcFrameType.IFrame)
 				{
 					return (byte)((ReceiveSequence & 7) << 5 | pollFinal | (SendSequence & 7) << 1);
@@ -36,7 +36,7 @@ namespace DRATEVEX.Metering.LMN.HDLC
 			}
 			set
 			{
-				PoolFinal = (value & PollFinalBit) != 0;
+				PollFinal = (value & PollFinalBit) != 0;
 				if ((value & 1) == 0)
 				{
 					FrameType = HdlcFrameType.IFrame;
