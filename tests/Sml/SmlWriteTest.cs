@@ -75,7 +75,7 @@ namespace DRATEVEX.Sml.Test
                 new SetProcParameterRequest { ServerId = new byte[] { 3 }, ParameterTreePath = path, ParameterTree = new Tree { NameAsBytes = new byte[] { 1 }, Value = (byte)5 } },
                 new GetListRequest { ClientId = new byte[] { 1 }, ListName = new byte[] { 8 } },
                 new GetListResponse { ServerId = new byte[] { 3 }, ActSensorTime = boot, ValList = new List<ListEntry> { listEntry } },
-                new AttentionResponse { ServerId = new byte[] { 3 }, AttentionNo = Attention.Ok, AttentionMsg = new byte[] { 9 }, AtenntionDetails = tree },
+                new AttentionResponse { ServerId = new byte[] { 3 }, AttentionNo = Attention.Ok, AttentionMsg = new byte[] { 9 }, AttentionDetails = tree },
             };
 
             foreach (var optimized in new[] { true, false })

@@ -13,7 +13,7 @@ namespace DRATEVEX.Metering.Sml.Messages
 
         public byte[] AttentionMsg { get; set; }
 
-        public Tree AtenntionDetails { get; set; }
+        public Tree AttentionDetails { get; set; }
 
 
         public void Read(SmlTypeReader reader)
@@ -24,9 +24,9 @@ namespace DRATEVEX.Metering.Sml.Messages
             ServerId = reader.ReadOctetstring(true);
             AttentionNo = reader.ReadObisId();
             AttentionMsg = reader.ReadOctetstring();
-            if (AtenntionDetails == null)
-                AtenntionDetails = new Tree();
-            AtenntionDetails.Read(reader);
+            if (AttentionDetails == null)
+                AttentionDetails = new Tree();
+            AttentionDetails.Read(reader);
         }
 
         public void Write(SmlTypeWriter writer)
@@ -35,10 +35,10 @@ namespace DRATEVEX.Metering.Sml.Messages
             writer.WriteOctetstring(ServerId);
             writer.WriteObisId(AttentionNo);
             writer.WriteOctetstring(AttentionMsg);
-            if (AtenntionDetails == null)
+            if (AttentionDetails == null)
                 writer.WriteVoid();
             else
-                AtenntionDetails.Write(writer);
+                AttentionDetails.Write(writer);
         }
 
         public override string ToString()
