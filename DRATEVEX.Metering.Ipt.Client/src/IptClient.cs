@@ -107,7 +107,7 @@ namespace DRATEVEX.Metering.Ipt.Client
         public string AccountName { get; private set; }
         public TimeSpan ReactionTime { get; private set; }
         public string DeviceSoftwareVersion { get; set; }
-        public string DeviceIdentifer { get; set; }
+        public string DeviceIdentifier { get; set; }
         public string Address { get; private set; }
 
         public IptClient()
@@ -969,9 +969,9 @@ namespace DRATEVEX.Metering.Ipt.Client
         {
             Logger.Debug("Received: " + msg);
 
-            if (DeviceIdentifer != null)
+            if (DeviceIdentifier != null)
             {
-                SendIptMessage(new DeviceIdentifierResponse(msg.SequenceNumber, DeviceIdentifer));
+                SendIptMessage(new DeviceIdentifierResponse(msg.SequenceNumber, DeviceIdentifier));
             } else
             {
                 SendIptMessage(new UnknownCommandResponse(msg.SequenceNumber, CommandTag.DeviceIdentifierRequest));

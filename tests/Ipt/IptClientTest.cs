@@ -210,7 +210,7 @@ namespace DRATEVEX.Ipt.Test
         public void ConnectedDevicesShowTheAutomaticAnswers()
         {
             var a = NewClient();
-            a.DeviceIdentifer = "GW-0001";
+            a.DeviceIdentifier = "GW-0001";
             a.DeviceSoftwareVersion = "2.1";
             Assert.AreEqual(LoginResponseTag.Success, a.Login(new IPEndPoint(IPAddress.Loopback, master.Port), "a", "pa"));
             LogIn("b");
