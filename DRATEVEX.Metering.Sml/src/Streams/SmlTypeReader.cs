@@ -286,7 +286,7 @@ namespace DRATEVEX.Metering.Sml.Streams
             if (typeBytes[0] == (byte)FieldType.Boolean)
                 return dataBytes[0] != 0;
 
-            switch ((FieldType)(byte)(typeBytes[0] & FieldTypeMasks.TypeMask))
+            switch ((FieldType)(typeBytes[0] & FieldTypeMasks.TypeMask))
             {
                 case FieldType.SignedInteger:
                     return IntegerHelper.ToLong(dataBytes, dataLength);
@@ -584,7 +584,7 @@ namespace DRATEVEX.Metering.Sml.Streams
                 typeBytes[0] = (byte)v;
                 typeLength = 1;
 
-                if ((byte)(typeBytes[0] & FieldTypeMasks.TypeMask) == (byte)FieldType.ListOf)
+                if ((typeBytes[0] & FieldTypeMasks.TypeMask) == (byte)FieldType.ListOf)
                 {
                     dataLength = 0;
                     return true;
@@ -602,7 +602,7 @@ namespace DRATEVEX.Metering.Sml.Streams
 
                 dataLength = GetTypeLength(typeBytes) - typeLength;
 
-                if ((byte)(typeBytes[0] & FieldTypeMasks.TypeMask) == (byte)FieldType.ListOf)
+                if ((typeBytes[0] & FieldTypeMasks.TypeMask) == (byte)FieldType.ListOf)
                 {
                     dataLength = 0;
                     return true;
