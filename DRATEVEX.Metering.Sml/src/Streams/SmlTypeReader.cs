@@ -384,8 +384,8 @@ namespace DRATEVEX.Metering.Sml.Streams
             if (tag != 0x01) 
                 throw new UnexpectedSmlType("Expected tag 'ScalerUnit' not found");
 
-            var topElements = ReadSequenceLength();
-            if (topElements != 2)
+            var valueElems = ReadSequenceLength();
+            if (valueElems != 2)
                 throw new UnexpectedSmlType("Invalid sequence length for ScalerUnit values: expected length = 2");
             var scaler = ReadInt8();
 
