@@ -361,14 +361,12 @@ namespace DRATEVEX.Metering.Sml.Streams
             if (elems != 3)
                 throw new UnexpectedSmlType("Invalid sequence length: expected SML_TimestampedValue");
 
-            var r = new TimestampedValue
+            return new TimestampedValue
             {
                 Time = ReadTime(),
                 Status = ReadUInt64(),
                 Value = ReadValue()
             };
-            return r;
-
         }
 
         public CosemScalerUnit ReadCosemScalerUnit()
@@ -483,14 +481,12 @@ namespace DRATEVEX.Metering.Sml.Streams
             if (elems != 3)
                 throw new UnexpectedSmlType("Invalid sequence length: expected SML_Tree");
 
-            var tree = new Tree
+            return new Tree
             {
                 NameAsBytes = ReadOctetstring(),
                 Value = ReadProcParValue(),
                 Childs = ReadList<Tree>()
             };
-
-            return tree;
         }
 
         public int ReadSequenceLength()
