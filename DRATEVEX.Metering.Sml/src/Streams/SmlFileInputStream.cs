@@ -134,10 +134,10 @@ namespace DRATEVEX.Metering.Sml.Streams
             if (IsEscapeSequence())
             {
                 FillBuffer();
-                if (escapeBuffer[0] == 0x01
-                    && escapeBuffer[1] == 0x01
-                    && escapeBuffer[2] == 0x01
-                    && escapeBuffer[3] == 0x01)
+                if (escapeBuffer[0] == START_OF_FILE_TAG
+                    && escapeBuffer[1] == START_OF_FILE_TAG
+                    && escapeBuffer[2] == START_OF_FILE_TAG
+                    && escapeBuffer[3] == START_OF_FILE_TAG)
                 {
                     HasTransportFrame = true;
                     ClearBuffer();
