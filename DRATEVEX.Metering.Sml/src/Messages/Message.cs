@@ -379,7 +379,7 @@ namespace DRATEVEX.Metering.Sml.Messages
 			CrcOutputStream crcStream = new CrcOutputStream(stream);
 			// The short writer uses compact type sizes; the long writer is chosen only when
 			// optimizedTypeSize is false.
-			SmlTypeWriter writer = !optimizedTypeSize ? (SmlTypeWriter) new SmlTypeWriterLong(crcStream) : new SmlTypeWriterShort(crcStream);
+			SmlTypeWriter writer = !optimizedTypeSize ? new SmlTypeWriterLong(crcStream) : new SmlTypeWriterShort(crcStream);
 
 			writer.WriteSequenceLength(6);
 			writer.WriteOctetstring(TransactionId);
