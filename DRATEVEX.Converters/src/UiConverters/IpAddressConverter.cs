@@ -8,7 +8,7 @@ namespace DRATEVEX.Converters.UiConverters
 {
     public class IpAddressConverter : IValueConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value is IPAddress ip ? ip.ToString() : (object)DependencyProperty.UnsetValue;
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value is IPAddress ip ? ip.ToString() : DependencyProperty.UnsetValue;
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -18,7 +18,7 @@ namespace DRATEVEX.Converters.UiConverters
             {
                 return null;
             }
-            return IPAddress.TryParse(str, out IPAddress ip) ? ip : (object)DependencyProperty.UnsetValue;
+            return IPAddress.TryParse(str, out IPAddress ip) ? ip : DependencyProperty.UnsetValue;
         }
     }
 }
