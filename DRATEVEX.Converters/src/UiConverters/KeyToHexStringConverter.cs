@@ -11,7 +11,7 @@ namespace DRATEVEX.Converters.UiConverters
         /// <summary>
         /// Arrays equal to this key are never shown as hex; they are shown masked.
         /// </summary>
-        public static byte[] Key1 = new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F };
+        public static byte[] SecretKey = new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F };
 
         public static bool IsSecretKey(byte[] key)
         {
@@ -20,7 +20,7 @@ namespace DRATEVEX.Converters.UiConverters
                 return false;
             }
 
-            return key.SequenceEqual(Key1);
+            return key.SequenceEqual(SecretKey);
         }
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
@@ -35,7 +35,7 @@ namespace DRATEVEX.Converters.UiConverters
 
             if (value is byte[] bytes && IsSecretKey(bytes))
             {
-                // The mask has sixteen groups, matching the length of Key1.
+                // The mask has sixteen groups, matching the length of SecretKey.
                 return "**:**:**:**:**:**:**:**:**:**:**:**:**:**:**:**";
             }
 
