@@ -35,8 +35,7 @@ namespace DRATEVEX.Converters.JsonConverters
             }
             else
             {
-                var result = value.FromHexString();
-                return result;
+                return value.FromHexString();
             }
         }
     }
