@@ -30,8 +30,7 @@ namespace DRATEVEX.Converters.JsonConverters
             // reads as null.
             if (objectType.IsClass && typeof(DRATEVEX.Pc_Utils.TimeWindow).IsAssignableFrom(objectType))
             {
-                object tmp = Activator.CreateInstance(objectType);
-                if (tmp is DRATEVEX.Pc_Utils.TimeWindow timeWindow)
+                if (Activator.CreateInstance(objectType) is DRATEVEX.Pc_Utils.TimeWindow timeWindow)
                 {
                     var jt = JToken.Load(reader);
                     // Reads StartDelay and WindowSize first; if either is missing, it falls back
