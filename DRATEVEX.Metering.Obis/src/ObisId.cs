@@ -611,7 +611,7 @@ namespace DRATEVEX.Metering.Obis
         {
             // Uses the same order as the byte array constructor, so new ObisId(id.ToArray()) gives
             // back the same low 48 bits.
-            return new byte[6] { this.MediumCode, this.ChannelCode, this.MeasurandCode, this.MeasurementModeCode, this.TariffCode, this.PreValue };
+            return new byte[MaxObisValueMembers] { this.MediumCode, this.ChannelCode, this.MeasurandCode, this.MeasurementModeCode, this.TariffCode, this.PreValue };
         }
 
         /// <summary>
