@@ -96,7 +96,7 @@ namespace DRATEVEX.Converters.UiConverters
             }
             else
             {
-                string tmpStr;
+                string text;
                 if (byteCount > 0)
                 {
                     if (data.Length < byteCount)
@@ -107,14 +107,14 @@ namespace DRATEVEX.Converters.UiConverters
                     }
                 }
 
-                tmpStr = "";
+                text = "";
                 // Data longer than byteCount is cut to byteCount, and the first zero byte ends the
                 // text.
                 for (int i = 0; i < byteCount; i++)
                 {
                     if (data[i] != 0)
                     {
-                        tmpStr += ((char)data[i]).ToString();
+                        text += ((char)data[i]).ToString();
                     }
                     else
                     {
@@ -122,7 +122,7 @@ namespace DRATEVEX.Converters.UiConverters
                     }
                 }
 
-                return tmpStr;
+                return text;
             }
         }
     }
