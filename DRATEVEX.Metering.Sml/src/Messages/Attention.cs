@@ -9,23 +9,23 @@ namespace DRATEVEX.Metering.Sml.Messages
     /// </summary>
     public static class Attention
     {
-        public static readonly ObisId Ok = (ObisId)0x8181C7C7FD00;
-        public static readonly ObisId ProcessedLater = (ObisId)0x8181C7C7FD01;
+        public static readonly ObisId Ok = 0x8181C7C7FD00;
+        public static readonly ObisId ProcessedLater = 0x8181C7C7FD01;
 
-        public static readonly ObisId Error = (ObisId)0x8181C7C7FE00;
-        public static readonly ObisId UnknownSmlIdentifier = (ObisId)0x8181C7C7FE01;
-        public static readonly ObisId AuthError = (ObisId)0x8181C7C7FE02;
-        public static readonly ObisId ServerIdNotReachable = (ObisId)0x8181C7C7FE03;
-        public static readonly ObisId SetParamError = (ObisId)0x8181C7C7FE05;
-        public static readonly ObisId GetParamError = (ObisId)0x8181C7C7FE06;
-        public static readonly ObisId UnexpectedMessage = (ObisId)0x8181C7C7FE0D;
-        public static readonly ObisId SetParamDatatypeError = (ObisId)0x8181C7C7FE0F;
-        public static readonly ObisId EmptyProfile = (ObisId)0x8181C7C7FE11;
-        public static readonly ObisId ProfileEndBeforeBegin = (ObisId)0x8181C7C7FE12;
-        public static readonly ObisId NoDataInTimeRange = (ObisId)0x8181C7C7FE13;
-        public static readonly ObisId BreadcastNotSupported = (ObisId)0x8181C7C7FE0C;
-        public static readonly ObisId ChecksumError = (ObisId)0x8181C7C7FE0B;
-        public static readonly ObisId OptionalElementNotSupported = (ObisId)0x8181C7C7FE10;
+        public static readonly ObisId Error = 0x8181C7C7FE00;
+        public static readonly ObisId UnknownSmlIdentifier = 0x8181C7C7FE01;
+        public static readonly ObisId AuthError = 0x8181C7C7FE02;
+        public static readonly ObisId ServerIdNotReachable = 0x8181C7C7FE03;
+        public static readonly ObisId SetParamError = 0x8181C7C7FE05;
+        public static readonly ObisId GetParamError = 0x8181C7C7FE06;
+        public static readonly ObisId UnexpectedMessage = 0x8181C7C7FE0D;
+        public static readonly ObisId SetParamDatatypeError = 0x8181C7C7FE0F;
+        public static readonly ObisId EmptyProfile = 0x8181C7C7FE11;
+        public static readonly ObisId ProfileEndBeforeBegin = 0x8181C7C7FE12;
+        public static readonly ObisId NoDataInTimeRange = 0x8181C7C7FE13;
+        public static readonly ObisId BreadcastNotSupported = 0x8181C7C7FE0C;
+        public static readonly ObisId ChecksumError = 0x8181C7C7FE0B;
+        public static readonly ObisId OptionalElementNotSupported = 0x8181C7C7FE10;
 
         public static string ToText(ObisId attentionNo)
         {
