@@ -51,8 +51,8 @@ namespace DRATEVEX.Converters.UiConverters
                         // At this point nVal is below one second in microseconds, so dividing by
                         // 1000 gives milliseconds. Example: 1500 µs gives 1 ms with 500 µs left
                         // over.
-                        uMilliseconds = nVal / MILLISECONDS_IN_SECOND;
-                        nVal %= MILLISECONDS_IN_SECOND;
+                        uMilliseconds = nVal / MICROSECONDS_IN_MILLISECOND;
+                        nVal %= MICROSECONDS_IN_MILLISECOND;
 
                         uMicroseconds = nVal;
                         break;
