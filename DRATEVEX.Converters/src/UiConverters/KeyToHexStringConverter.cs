@@ -25,12 +25,12 @@ namespace DRATEVEX.Converters.UiConverters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var charCount = 0;
+            var byteCount = 0;
             // Convert takes only an int parameter. A string parameter is ignored here, while
             // ConvertBack accepts it.
             if (parameter is int paramData)
             {
-                charCount = paramData;
+                byteCount = paramData;
             }
 
             if (value is byte[] bytes && IsSecretKey(bytes))
@@ -39,25 +39,25 @@ namespace DRATEVEX.Converters.UiConverters
                 return "**:**:**:**:**:**:**:**:**:**:**:**:**:**:**:**";
             }
 
-            return ByteArrayToString(value as byte[], charCount);
+            return ByteArrayToString(value as byte[], byteCount);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var charCount = 0;
+            var byteCount = 0;
             if (parameter is int paramData)
             {
-                charCount = paramData;
+                byteCount = paramData;
             }
             else if (parameter is string)
             {
-                charCount = int.Parse(parameter.ToString());
+                byteCount = int.Parse(parameter.ToString());
             }
 
             var str = value as string;
             if (string.IsNullOrEmpty(str))
             {
-                return new byte[charCount];
+                return new byte[byteCount];
             }
             else
             {
@@ -65,7 +65,7 @@ namespace DRATEVEX.Converters.UiConverters
                 {
                     // Typing the masked text back fails hex parsing, and UnsetValue then keeps the
                     // stored key.
-                    return StringToByteArray(str, charCount);
+                    return StringToByteArray(str, byteCount);
                 }
                 catch
                 {
