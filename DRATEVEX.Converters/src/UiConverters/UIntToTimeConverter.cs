@@ -113,7 +113,7 @@ namespace DRATEVEX.Converters.UiConverters
             {
                 if (value is string strVal && Enum.TryParse<TimeSpanKind>(parameter as string, out TimeSpanKind spanKind))
                 {
-                    uint uHours = 0, uMinutes = 0, uSeconds = 0, uMilliseconds = 0, uMicroseconds = 0, uMicrosecondsExtra = 0;
+                    uint uHours = 0, uMinutes = 0, uSeconds = 0, uMilliseconds = 0, uMicrosecondsExtra = 0;
 
                     // 00:00:30.300000
                     var splitted = strVal.Split(new[] { ':' });
