@@ -11,7 +11,7 @@ namespace DRATEVEX.Converters.UiConverters
         /// <summary>
         /// Arrays equal to this key are never shown as hex; they are shown masked.
         /// </summary>
-        public static byte[] Key1 = new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F };
+        public static byte[] SecretKey = new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F };
 
         public static bool IsSecretKey(byte[] key)
         {
@@ -20,44 +20,44 @@ namespace DRATEVEX.Converters.UiConverters
                 return false;
             }
 
-            return key.SequenceEqual(Key1);
+            return key.SequenceEqual(SecretKey);
         }
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var charCount = 0;
+            var byteCount = 0;
             // Convert takes only an int parameter. A string parameter is ignored here, while
             // ConvertBack accepts it.
             if (parameter is int paramData)
             {
-                charCount = paramData;
+                byteCount = paramData;
             }
 
             if (value is byte[] bytes && IsSecretKey(bytes))
             {
-                // The mask has sixteen groups, matching the length of Key1.
+                // The mask has sixteen groups, matching the length of SecretKey.
                 return "**:**:**:**:**:**:**:**:**:**:**:**:**:**:**:**";
             }
 
-            return ByteArrayToString(value as byte[], charCount);
+            return ByteArrayToString(value as byte[], byteCount);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var charCount = 0;
+            var byteCount = 0;
             if (parameter is int paramData)
             {
-                charCount = paramData;
+                byteCount = paramData;
             }
             else if (parameter is string)
             {
-                charCount = int.Parse(parameter.ToString());
+                byteCount = int.Parse(parameter.ToString());
             }
 
             var str = value as string;
             if (string.IsNullOrEmpty(str))
             {
-                return new byte[charCount];
+                return new byte[byteCount];
             }
             else
             {
@@ -65,7 +65,7 @@ namespace DRATEVEX.Converters.UiConverters
                 {
                     // Typing the masked text back fails hex parsing, and UnsetValue then keeps the
                     // stored key.
-                    return StringToByteArray(str, charCount);
+                    return StringToByteArray(str, byteCount);
                 }
                 catch
                 {

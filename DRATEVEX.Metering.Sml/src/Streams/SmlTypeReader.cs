@@ -286,7 +286,7 @@ namespace DRATEVEX.Metering.Sml.Streams
             if (typeBytes[0] == (byte)FieldType.Boolean)
                 return dataBytes[0] != 0;
 
-            switch ((FieldType)(byte)(typeBytes[0] & FieldTypeMasks.TypeMask))
+            switch ((FieldType)(typeBytes[0] & FieldTypeMasks.TypeMask))
             {
                 case FieldType.SignedInteger:
                     return IntegerHelper.ToLong(dataBytes, dataLength);
@@ -361,14 +361,12 @@ namespace DRATEVEX.Metering.Sml.Streams
             if (elems != 3)
                 throw new UnexpectedSmlType("Invalid sequence length: expected SML_TimestampedValue");
 
-            var r = new TimestampedValue
+            return new TimestampedValue
             {
                 Time = ReadTime(),
                 Status = ReadUInt64(),
                 Value = ReadValue()
             };
-            return r;
-
         }
 
         public CosemScalerUnit ReadCosemScalerUnit()
@@ -384,8 +382,8 @@ namespace DRATEVEX.Metering.Sml.Streams
             if (tag != 0x01) 
                 throw new UnexpectedSmlType("Expected tag 'ScalerUnit' not found");
 
-            var topElements = ReadSequenceLength();
-            if (topElements != 2)
+            var valueElems = ReadSequenceLength();
+            if (valueElems != 2)
                 throw new UnexpectedSmlType("Invalid sequence length for ScalerUnit values: expected length = 2");
             var scaler = ReadInt8();
 
@@ -483,14 +481,12 @@ namespace DRATEVEX.Metering.Sml.Streams
             if (elems != 3)
                 throw new UnexpectedSmlType("Invalid sequence length: expected SML_Tree");
 
-            var tree = new Tree
+            return new Tree
             {
                 NameAsBytes = ReadOctetstring(),
                 Value = ReadProcParValue(),
                 Childs = ReadList<Tree>()
             };
-
-            return tree;
         }
 
         public int ReadSequenceLength()
@@ -584,7 +580,7 @@ namespace DRATEVEX.Metering.Sml.Streams
                 typeBytes[0] = (byte)v;
                 typeLength = 1;
 
-                if ((byte)(typeBytes[0] & FieldTypeMasks.TypeMask) == (byte)FieldType.ListOf)
+                if ((typeBytes[0] & FieldTypeMasks.TypeMask) == (byte)FieldType.ListOf)
                 {
                     dataLength = 0;
                     return true;
@@ -602,7 +598,7 @@ namespace DRATEVEX.Metering.Sml.Streams
 
                 dataLength = GetTypeLength(typeBytes) - typeLength;
 
-                if ((byte)(typeBytes[0] & FieldTypeMasks.TypeMask) == (byte)FieldType.ListOf)
+                if ((typeBytes[0] & FieldTypeMasks.TypeMask) == (byte)FieldType.ListOf)
                 {
                     dataLength = 0;
                     return true;
