@@ -12,14 +12,14 @@ namespace DRATEVEX.Metering.Sml.Streams
 {
     public class SmlTypeReader
     {
-        private const int MaxTypeLenghtBytes = 8;
+        private const int MaxTypeLengthBytes = 8;
 
         private readonly Stream stream;
 
         private int typeLength;
         private int dataLength;
 
-        private readonly byte[] typeBytes = new byte[MaxTypeLenghtBytes];
+        private readonly byte[] typeBytes = new byte[MaxTypeLengthBytes];
         private byte[] dataBytes = new byte[128];
 
         public SmlTypeReader(Stream stream)
@@ -504,7 +504,7 @@ namespace DRATEVEX.Metering.Sml.Streams
             int lengthBytes = 1;
             while ((v & FieldTypeMasks.AdditionalLengthByte) == FieldTypeMasks.AdditionalLengthByte)
             {
-                if (lengthBytes >= MaxTypeLenghtBytes)
+                if (lengthBytes >= MaxTypeLengthBytes)
                     throw new UnsupportedTypeLength();
 
                 v = stream.ReadByte();
@@ -542,7 +542,7 @@ namespace DRATEVEX.Metering.Sml.Streams
             int next;
             do
             {
-                if (typeLength >= MaxTypeLenghtBytes)
+                if (typeLength >= MaxTypeLengthBytes)
                     throw new UnsupportedTypeLength();
 
                 next = stream.ReadByte();
