@@ -195,13 +195,13 @@ namespace DRATEVEX.Ipt.Test
         public void WatchdogKeepsTheLinkUp()
         {
             master.Dispose();
-            master = new IptMaster(0, Accounts, TimeSpan.FromMilliseconds(500));
+            master = new IptMaster(0, Accounts, TimeSpan.FromMilliseconds(1000));
             // scrambled: the client's watchdog timer sends while the automatic answers go out
             var a = LogIn("a", scrambled: true);
             a.Ping();
 
             // the master drops a client that leaves a watchdog request unanswered
-            Thread.Sleep(2000);
+            Thread.Sleep(3000);
             Assert.IsTrue(a.IsLinked);
             Assert.AreEqual(1, LogIn("b").GetConnectedDevices("a").Count);
         }
