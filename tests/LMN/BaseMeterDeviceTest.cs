@@ -136,7 +136,7 @@ namespace DRATEVEX.LMN.Test
 
             var read = new HdlcFrameReader(new MemoryStream(data)).Read();
             Assert.AreEqual(3, read.ControlByte.SendSequence);
-            Assert.AreEqual(BaseMeterDevice.MeterAddressLower, read.DestinationAddress.Lower);
+            Assert.AreEqual(17, read.DestinationAddress.Lower);
             CollectionAssert.AreEqual(new byte[] { 1, 2, 3 }, ((MemoryStream)read.Information).ToArray());
 
             data[data.Length - 2] ^= 0x01;
